@@ -1,0 +1,60 @@
+using System;
+using System.Threading.Tasks;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using LorriLin.Code.BLL;
+using LorriLin.Code;
+using System.Net.Http;
+
+namespace LorriLin.Telas
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class frmLogout : ContentPage
+    {
+        SuporteBLL suporte = new SuporteBLL();
+        public frmLogout()
+        {
+            InitializeComponent();
+            clsVG.Tela_Ativa = clsVG.Tela_Sistema_Logout;
+
+            ExecutaLogOut();
+        }
+        private void ExecutaLogOut()
+        {
+            string retornoTransferencia;
+            // An empty Hash means no active session, so the server calls are skipped.
+            if (Acesso.Hash != "")
+            {
+                try
+                {
+                    retornoTransferencia = "";
+
+                    suporte.Respostas_Nao_Lidas_Consulta_Servidor_e_Envia_Leitura("");
+                    // Unwrap makes t2 finish only when the awaited transfer finishes; without it,
+                    // WaitAll would return once the async lambda reached its first await.
+                    var t2 = Task.Factory.StartNew(async () =>
+                    {
+                        retornoTransferencia = await suporte.Transferencia_Executa("", true);
+                    }).Unwrap();
+                    Task.WaitAll(t2);
+
+                    Autenticacao n = new Autenticacao();
+                    suporte.Usuario_Grava(Acesso.Usuario, Acesso.Senha, "N", "", "", "");
+                    n.Logout();
+                    Application.Current.MainPage = new frmLogin();
+                }
+                catch (Exception err)
+                {
+                    // Any failure above leaves MainPage unchanged, keeping this screen shown.
+                    System.Console.WriteLine("Erro no logout:" + err.Message);
+                }
+            }
+            else
+            {
+                Application.Current.MainPage = new frmLogin();
+            }
+        }
+    }
+}
