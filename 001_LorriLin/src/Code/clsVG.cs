@@ -1,6 +1,4 @@
-using LorriLin.Code.Classes;
 using LorriLin.Code.DTO;
-using LorriLin.Code.WebServices;
 using LorriLin.Telas;
 using System;
 using Xamarin.Essentials;

@@ -7,7 +7,6 @@ using LorriLin.Code;
 using LorriLin.Code.BLL;
 using LorriLin.Code.DAL;
 using DTO = LorriLin.Code.DTO;
-using System.Windows;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Plugin.DeviceInfo.Abstractions;

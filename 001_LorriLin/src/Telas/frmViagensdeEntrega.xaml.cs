@@ -1,4 +1,3 @@
-using LorriLin.Utils.SQLite;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,10 +1,7 @@
-using LorriLin.Telas.Logistica.Carregamento;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using LorriLin.Code.DTO;
 using LorriLin.Code;
-using LorriLin.Code.Banco_de_Dados;
-using LorriLin.ViewModels;
 
 namespace LorriLin.Telas.Sistema
 {

@@ -4,16 +4,7 @@ using LorriLin.Code.DTO;
 using LorriLin.Telas.Sistema;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using LorriLin.Telas.ColetaAudio;
-using LorriLin.Telas.SONAR;
-using LorriLin.Code.RestSharp;
 using System;
-using LorriLin.Telas.Auditorias;
-using LorriLin.Telas.VendaMobile;
-using LorriLin.Telas.Ruptura;
-using static LorriLin.Telas.VendaMobile.frmPreVenda;
-using LorriLin.Telas.Login;
-using LorriLin.Telas.Google;
 
 namespace LorriLin.Telas.Orientacao.ErroGPS
 {
