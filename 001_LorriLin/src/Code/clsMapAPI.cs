@@ -188,11 +188,12 @@ namespace LorriLin.Code
 
 
         /// <summary>
-        /// The matrix and directions endpoints are fixed to the driving-car profile. ApiEngine and
-        /// APIMapProvedor are not read here.
+        /// The matrix and directions endpoints are fixed to the driving-car profile, under ApiEngine
+        /// or the address in the setting LORRILIN_MAPA. APIMapProvedor is not read here.
         /// </summary>
-        string Api_Matrix = "https://api.openrouteservice.org/v2/matrix/driving-car";
-        string Api_Direcao = "https://api.openrouteservice.org/v2/directions/driving-car";
+        static string ApiServico = Environment.GetEnvironmentVariable("LORRILIN_MAPA") ?? ApiEngine;
+        string Api_Matrix = ApiServico + "matrix/driving-car";
+        string Api_Direcao = ApiServico + "directions/driving-car";
 
         public clsMapAPI()
         {

@@ -22,7 +22,8 @@ namespace LorriLin.Code.DAL
     public static class DorvaLorDAL
     {
         /// <summary>
-        /// The constructor chooses one of these base addresses from clsVG.Producao.
+        /// The constructor chooses one of these base addresses from clsVG.Producao, unless the
+        /// setting LORRILIN_SERVIDOR names another.
         /// </summary>
         private static string Request_Server_Homologacao = "https://hmlg.api.servidor.example";              
         private static string Request_Server_Producao = "https://api.servidor.example";
@@ -49,6 +50,7 @@ namespace LorriLin.Code.DAL
             {
                 Request_Server = Request_Server_Homologacao;
             }
+            Request_Server = Environment.GetEnvironmentVariable("LORRILIN_SERVIDOR") ?? Request_Server;
 
             // Every endpoint is built from the chosen server, for example the base address plus
             // "/api/run".
