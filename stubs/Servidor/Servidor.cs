@@ -127,19 +127,21 @@ namespace LorriLin.Servidor
             return Linha(Ok());
         }
 
-        async Task<IResult> PutFile(HttpContext contexto)
+        async Task PutFile(HttpContext contexto)
         {
             var formulario = await contexto.Request.ReadFormAsync();
             var arquivo = formulario.Files["file"];
             if (formulario["method"] != "sendimage" || arquivo == null)
-                return Results.BadRequest();
+            {
+                contexto.Response.StatusCode = 400;
+                return;
+            }
             using (var dados = new MemoryStream())
             {
                 await arquivo.CopyToAsync(dados);
                 lock (Estado)
                     Estado.Arquivos[arquivo.FileName] = dados.ToArray();
             }
-            return Results.Ok();
         }
 
         object Run(JsonObject pedido)
