@@ -14,9 +14,10 @@ namespace LorriLin.Telas.Sistema
             MasterPage.ListView.ItemSelected += ListView_ItemSelected;
             if ((Code.Acesso.TrocarSenha == "S"))
             {
-                // Not awaited, so the constructor goes on and refreshes notifications before the
-                // push completes.
-                Navigation.PushAsync(new frmSistemaAlterarSenha());
+                // Pushed on the Detail's navigation, since this page is in no NavigationPage. Not
+                // awaited, so the constructor goes on and refreshes notifications before the push
+                // completes.
+                Detail.Navigation.PushAsync(new frmSistemaAlterarSenha());
             }
             
             MasterPage.AtualizaNotificacoes();
