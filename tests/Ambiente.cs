@@ -5,6 +5,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using LorriLin.Code;
+using LorriLin.Code.BLL;
+using LorriLin.Code.DTO;
 using LorriLin.Code.DAL;
 using LorriLin.Droid;
 using LorriLin.Plataforma;
@@ -107,6 +109,24 @@ namespace LorriLin.Tests
             Cmd("tap Carregar viagem");
             Ate("Total: 008");
         }
+
+        /// <summary>A failed attempt on a row of the trip list, back on the list.</summary>
+        protected static void Insucesso(int linha, int codigo = 0, string foto = null)
+        {
+            Cmd("row lstView " + linha);
+            Ate("[frmOpcoesdeBaixa]");
+            Cmd("tap Insucesso (ocorrência)");
+            Ate("[frmLancarOcorrencia]");
+            if (foto != null)
+                Cmd("camera " + foto, "tap Tirar Foto");
+            Cmd("pick cboOcorrencia " + codigo, "type txtObservacao portão fechado", "tap Salvar");
+            Ate("[fmrListadeVolumes]");
+        }
+
+        protected static TabelaEncomendaDTO Encomenda(int id) => new SuporteBLL().Encomenda_Consulta(id.ToString());
+
+        /// <summary>The sync interval passes, as "Zerar ciclo" makes it pass.</summary>
+        protected static void PassaOIntervalo() => clsVG.IniciaTemporizadorPrincipal(true);
 
         protected static void Abre(int itemDoMenu)
         {

@@ -30,22 +30,20 @@ namespace Xamarin.Essentials
 
     public static class Geolocation
     {
-        public static Task<Location> GetLocationAsync(GeolocationRequest request) => Task.Run(LePosicao);
+        public static Task<Location> GetLocationAsync(GeolocationRequest request) => GetLastKnownLocationAsync();
 
-        public static Task<Location> GetLastKnownLocationAsync() => Task.Run(LePosicao);
-
-        static Location LePosicao()
+        public static Task<Location> GetLastKnownLocationAsync()
         {
             string gps = Environment.GetEnvironmentVariable("LORRILIN_GPS");
             if (string.IsNullOrWhiteSpace(gps))
-                throw new InvalidOperationException("Location services are not enabled on device.");
+                return Task.FromException<Location>(new InvalidOperationException("Location services are not enabled on device."));
             string[] partes = gps.Split(',');
-            return new Location
+            return Task.FromResult(new Location
             {
                 Latitude = double.Parse(partes[0], CultureInfo.InvariantCulture),
                 Longitude = double.Parse(partes[1], CultureInfo.InvariantCulture),
                 Altitude = 0
-            };
+            });
         }
     }
 

@@ -537,6 +537,9 @@ namespace LorriLin.Code
 
                         //Ordena o Array pela distancia simples obtida no algoritimo acima
                         geoPontoDif = geoPontoDif.OrderBy(geoPonto => geoPonto.DistanciaemMetros).ToList();
+                        // The windows below give Ordem indices into this sorted list, so the
+                        // locations take the same order.
+                        pontosParaOtimizar.locations = geoPontoDif.Select(geoPonto => new List<double> { geoPonto.Longitude, geoPonto.Latitude }).ToList();
 
 
                         int deslocamento = 0;
@@ -586,9 +589,8 @@ namespace LorriLin.Code
                     //Verifica ao adicionar os pontos ordenados em PontosOtimizados se os pontos são realmente exclusivos
                     foreach (int x in Ordem)
                     {
-                        // Ordem holds indices into pontosParaOtimizar.locations. In the windowed
-                        // branch the indices come from windows over the pre-sorted list, not from
-                        // the original insertion order.
+                        // Ordem holds indices into pontosParaOtimizar.locations; in the windowed
+                        // branch that list was put in the pre-sorted order the windows used.
                         List<double> Ponto = pontosParaOtimizar.locations[x];
                         double lon = Ponto[0];
                         double lat = Ponto[1];

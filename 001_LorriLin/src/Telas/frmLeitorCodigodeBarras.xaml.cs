@@ -72,9 +72,11 @@ namespace LorriLin.Telas
                         else
                         {
                             lblMensagem.Text = "Confirme o destinatário antes de prosseguir!";
-                            // The options screen is reached only after this id is set, so
-                            // confirming the recipient comes before any delivery action.
+                            // The options screen is reached only after this id and the
+                            // parcel's group ("" for none) are set, so confirming the
+                            // recipient comes before any delivery action.
                             clsVG.id = objEncomenda.idencomenda.ToString();
+                            clsVG.id2 = objEncomenda.idAgrupamento == 0 ? "" : objEncomenda.idAgrupamento.ToString();
                             btnOpcoesdeBaixa.IsEnabled = true;
                         }
 
