@@ -118,10 +118,13 @@ namespace LorriLin.Telas
                     {
                         if (EmExecucao == false)
                         {
-                            lblmensagem.Text = retornoTransferencia;
-                            lblmensagem.IsVisible = lblmensagem.Text != "";
+                            // The list is reloaded first, since reloading clears the label that
+                            // then shows the transfer's result.
                             btnUpload.IsEnabled = true;
                             CarregaPendencias(true);
+                            if (retornoTransferencia != "")
+                                lblmensagem.Text = retornoTransferencia;
+                            lblmensagem.IsVisible = lblmensagem.Text != "";
                         }
                         else
                         {
