@@ -2,6 +2,8 @@ using LorriLin.Code;
 using LorriLin.Servidor;
 using System.IO;
 using System;
+using System.Linq;
+using LorriLin.Code.BLL;
 using Xunit;
 
 namespace LorriLin.Tests
@@ -78,6 +80,98 @@ namespace LorriLin.Tests
             Inicia();
             Entra("maria", "abcd");
             Ate("[frmSistemaAlterarSenha]");
+        }
+    
+        [Fact]
+        public void OutroMotoristaNaoEntraComTransferenciasPendentes()
+        {
+            ComViagem();
+            Insucesso(0);
+            Cmd("wait 1");
+            var estado = Servidor.Estado;
+            DerrubaServidor();
+            Abre(17);
+            Ate("[frmLogin]");
+            SobeServidor(estado);
+            Entra("maria", "abcd");
+            Ate("Existe(m) 1 transferência(s) pendente(s) para o usuário joao");
+        }
+
+        [Fact]
+        public void AlteracaoDeSenhaValidaETrocaNoServidor()
+        {
+            Inicia();
+            Entra();
+            Ate("[fmrListadeVolumes]");
+            Abre(9);
+            Ate("[frmSistemaAlterarSenha]");
+            Cmd("tap Alterar a senha");
+            Ate("Informe o usuário e a senha atual");
+            Cmd("type txtSenhaAtual 1234", "tap Alterar a senha");
+            Ate("Informe a senha nova e a confirmação");
+            Cmd("type txtSenhaNova 123", "type txtSenhaNova2 123", "tap Alterar a senha");
+            Ate("Informe entre 6 e 10 caracteres");
+            Cmd("type txtSenhaNova 98765", "tap Alterar a senha");
+            Ate("A senha nova e confirmação estão diferentes");
+            Cmd("type txtSenhaAtual 0000", "type txtSenhaNova2 98765", "tap Alterar a senha");
+            Ate("A senha atual não confere!");
+            Cmd("type txtSenhaAtual 1234", "tap Alterar a senha");
+            Ate("[frmLogin]");
+            Entra("joao", "1234");
+            Ate("Usuário ou senha inválidos!");
+            Entra("joao", "98765");
+            Ate("[fmrListadeVolumes]");
+        }
+
+        [Fact]
+        public void LimpezaDoBancoPedeSenhaConexaoENenhumaPendencia()
+        {
+            ComViagem();
+            Insucesso(0);
+            Abre(10);
+            Ate("[frmSistemaLimpaBanco]");
+            Cmd("type txtSenha errada", "tap Limpar");
+            Ate("A senha informada está incorreta");
+            Cmd("wait 1", "type txtSenha 1234", "tap Limpar");
+            Ate("Existe(m) 1 transferência(s) pendentes");
+            Abre(4);
+            Cmd("tap Apagar! 0", "yes");
+            Ate("Não existe nada pendente de transmissão!");
+            Abre(10);
+            Cmd("type txtSenha 1234", "tap Limpar");
+            Assert.Contains("txtUsuario (Usuário): joao", Ate("[frmLogin]"));
+            Assert.Null(Encomenda(1001));
+            Entra();
+            Ate("[fmrListadeVolumes]");
+            new Autenticacao().Logout();
+            Abre(10);
+            Cmd("type txtSenha 1234", "tap Limpar");
+            Ate("Este procedimento só pode ser feito on-line!");
+        }
+
+        [Fact]
+        public void SairEnviaLeiturasEPendenciasEGravaOUsuarioDeslogado()
+        {
+            ComViagem();
+            Insucesso(7);
+            Cmd("wait 1");
+            Abre(4);
+            Cmd("tap Transferir");
+            Ate("Não existe nada pendente de transmissão!");
+            PassaOIntervalo();
+            Abre(3);
+            Cmd("row lstView 0");
+            Ate("Total: 000 mensagem(ns)");
+            Abre(0);
+            Ate("Total: 007");
+            Insucesso(0);
+            Cmd("wait 1");
+            PassaOIntervalo();
+            Abre(17);
+            Ate("[frmLogin]");
+            Assert.Contains(Servidor.Estado.Eventos, e => e.idencomenda == 1007);
+            Assert.True(Servidor.Estado.Eventos.Single(e => e.idencomenda == 1006).lida);
+            Assert.Equal("N", new SuporteBLL().Usuario_Consulta("joao").Logado);
         }
     }
 }
