@@ -249,7 +249,8 @@ namespace LorriLin.Plataforma
             if (botao == null)
             {
                 int corte = alvo.LastIndexOf(' ');
-                int linha = int.Parse(alvo.Substring(corte + 1));
+                if (corte < 0 || !int.TryParse(alvo.Substring(corte + 1), out int linha))
+                    throw new InvalidOperationException("Nenhum botão visível: " + alvo);
                 alvo = alvo.Substring(0, corte);
                 var linhas = Todos(visivel).Where(e => e is ListView || e is CollectionView).SelectMany(Linhas).ToList();
                 botao = Todos(linhas[linha].Conteudo).OfType<Button>().First(b => b.IsVisible && (b.Text == alvo || NameScopeExtensions.FindByName<Button>(linhas[linha].Conteudo, alvo) == b));

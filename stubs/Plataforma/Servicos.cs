@@ -27,7 +27,7 @@ namespace LorriLin.Plataforma
 
         public void StartTimer(TimeSpan intervalo, Func<bool> acao) => Host.Temporizador(intervalo, acao);
 
-        public void OpenUriAction(Uri uri) => Host.Aviso("Abrindo " + uri);
+        public void OpenUriAction(Uri uri) => Host.Aviso("Abrindo " + uri.OriginalString);
 
         public Ticker CreateTicker() => new Relogio();
 
