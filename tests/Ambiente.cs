@@ -123,6 +123,15 @@ namespace LorriLin.Tests
             Ate("[fmrListadeVolumes]");
         }
 
+        /// <summary>The pending events sent from the transfer monitor.</summary>
+        protected static void Transfere()
+        {
+            Cmd("wait 1");
+            Abre(4);
+            Cmd("tap Transferir");
+            Ate("Não existe nada pendente de transmissão!");
+        }
+
         protected static TabelaEncomendaDTO Encomenda(int id) => new SuporteBLL().Encomenda_Consulta(id.ToString());
 
         /// <summary>The sync interval passes, as "Zerar ciclo" makes it pass.</summary>

@@ -154,10 +154,7 @@ namespace LorriLin.Tests
         {
             ComViagem();
             Insucesso(7);
-            Cmd("wait 1");
-            Abre(4);
-            Cmd("tap Transferir");
-            Ate("Não existe nada pendente de transmissão!");
+            Transfere();
             PassaOIntervalo();
             Abre(3);
             Cmd("row lstView 0");

@@ -110,10 +110,7 @@ namespace LorriLin.Tests
             Cmd("tap Registrar o protocolo", "tap Salvar");
             Ate("Total: 007");
             Insucesso(6);
-            Cmd("wait 1");
-            Abre(4);
-            Cmd("tap Transferir");
-            Ate("Não existe nada pendente de transmissão!");
+            Transfere();
             Abre(7);
             var tela = Ate("Total: 009");
             Assert.Contains("== Pendente de entrega", tela);
@@ -135,10 +132,7 @@ namespace LorriLin.Tests
             Ate("[frmOpcoesdeBaixa]");
             Cmd("tap Registrar o protocolo", "tap Salvar");
             Ate("Total: 005");
-            Cmd("wait 1");
-            Abre(4);
-            Cmd("tap Transferir");
-            Ate("Não existe nada pendente de transmissão!");
+            Transfere();
             Abre(8);
             Cmd("tap Consultar");
             var tela = Ate("Entregas: 3 valor: 17.00");

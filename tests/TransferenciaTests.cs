@@ -76,10 +76,7 @@ namespace LorriLin.Tests
             Ate("[frmOpcoesdeBaixa]");
             Cmd("tap Registrar o protocolo", "camera " + CodigoDeBarras("foto"), "tap Tirar Foto", "tap Salvar");
             Ate("Total: 005");
-            Cmd("wait 1");
-            Abre(4);
-            Cmd("tap Transferir");
-            Ate("Não existe nada pendente de transmissão!");
+            Transfere();
 
             PassaOIntervalo();
             Abre(3);
