@@ -92,13 +92,18 @@ namespace LorriLin.Tests
         }
 
         [Fact]
-        public void OtimizacaoEmJanelasSegueOMaisProximo()
+        public void OtimizacaoEmJanelasSegueOMaisProximoEChaveRecusadaNaoOtimiza()
         {
             var mapa = new clsMapAPI { APIMapChave = "chave-mapa-lorrilin", limitedePontosMatrix = 3 };
             mapa.AdicionaPonto("-23.50", "-46.60", "0", "", "");
             foreach (var (latitude, titulo) in new[] { ("-23.55", "5"), ("-23.51", "1"), ("-23.54", "4"), ("-23.52", "2"), ("-23.53", "3") })
                 mapa.AdicionaPonto(latitude, "-46.60", titulo, "", "");
             Assert.Equal(new[] { "0", "1", "2", "3", "4", "5" }, mapa.Retorna_Pontos_Otimizados().Select(p => p.Titulo));
+
+            var recusado = new clsMapAPI { APIMapChave = "chave-desconhecida" };
+            recusado.AdicionaPonto("-23.50", "-46.60", "0", "", "");
+            recusado.AdicionaPonto("-23.51", "-46.60", "1", "", "");
+            Assert.Empty(recusado.Retorna_Pontos_Otimizados());
         }
 
         [Fact]

@@ -86,8 +86,13 @@ namespace LorriLin.Tests
             Assert.Contains("COLOCAR EM ROTA", tela);
             Assert.Equal("S", Encomenda(1007).novafoto);
             Assert.Equal("0", Encomenda(1008).idocorrenciacodigo);
+            Abre(1);
+            Cmd("tap Carregar viagem");
+            Ate("Existem 3 mensagen(s) não lidas");
+            Cmd("ok", "menu");
+            Ate("Mensagens da base (3)");
 
-            Cmd("row lstView 0");
+            Cmd("row lstMenu 3", "row lstView 0");
             Ate("Total: 002 mensagem(ns)");
             Abre(0);
             tela = Ate("Total: 007");

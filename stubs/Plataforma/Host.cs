@@ -252,7 +252,7 @@ namespace LorriLin.Plataforma
                 if (corte < 0 || !int.TryParse(alvo.Substring(corte + 1), out int linha))
                     throw new InvalidOperationException("Nenhum botão visível: " + alvo);
                 alvo = alvo.Substring(0, corte);
-                var linhas = Todos(visivel).Where(e => e is ListView || e is CollectionView).SelectMany(Linhas).ToList();
+                var linhas = Todos(visivel).Where(e => e is ListView || e is CollectionView).SelectMany(Linhas).Where(l => l.Item != null).ToList();
                 botao = Todos(linhas[linha].Conteudo).OfType<Button>().First(b => b.IsVisible && (b.Text == alvo || NameScopeExtensions.FindByName<Button>(linhas[linha].Conteudo, alvo) == b));
             }
             if (botao.IsEnabled)

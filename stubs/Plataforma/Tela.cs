@@ -1,6 +1,7 @@
 // Stand-in for the Android renderers (no Android here): the visible page as text, with the names
 // the page's code gives its elements, numbered list rows built from their templates, and the open
 // alert.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -51,7 +52,7 @@ namespace LorriLin.Plataforma
         static Element Acha(string nome)
         {
             var campo = visivel.GetType().GetField(nome, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-            return (Element)campo.GetValue(visivel);
+            return (Element)campo?.GetValue(visivel) ?? throw new InvalidOperationException("Nenhum elemento chamado " + nome);
         }
 
         static IEnumerable<Element> Todos(Element elemento)
