@@ -123,6 +123,17 @@ namespace LorriLin.Tests
             Ate("[fmrListadeVolumes]");
         }
 
+        /// <summary>A delivery recorded on a row of the trip list, back on the list.</summary>
+        protected static void Entrega(int linha, params string[] comandos)
+        {
+            Cmd("row lstView " + linha);
+            Ate("[frmOpcoesdeBaixa]");
+            Cmd("tap Registrar o protocolo");
+            Cmd(comandos);
+            Cmd("tap Salvar");
+            Ate("[fmrListadeVolumes]");
+        }
+
         /// <summary>The pending events sent from the transfer monitor.</summary>
         protected static void Transfere()
         {

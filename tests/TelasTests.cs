@@ -110,9 +110,7 @@ namespace LorriLin.Tests
         public void PrestacaoDeContasAgrupaPelaSituacaoNoServidor()
         {
             ComViagem();
-            Cmd("row lstView 1");
-            Ate("[frmOpcoesdeBaixa]");
-            Cmd("tap Registrar o protocolo", "tap Salvar");
+            Entrega(1);
             Ate("Total: 007");
             Insucesso(6);
             Transfere();
@@ -133,9 +131,7 @@ namespace LorriLin.Tests
         public void ExtratoSomaAsEntregasDoDiaEDetalhaUmTipo()
         {
             ComViagem();
-            Cmd("row lstView 5");
-            Ate("[frmOpcoesdeBaixa]");
-            Cmd("tap Registrar o protocolo", "tap Salvar");
+            Entrega(5);
             Ate("Total: 005");
             Transfere();
             Abre(8);

@@ -72,9 +72,7 @@ namespace LorriLin.Tests
             ComViagem();
             Insucesso(7);
             Insucesso(1);
-            Cmd("row lstView 0");
-            Ate("[frmOpcoesdeBaixa]");
-            Cmd("tap Registrar o protocolo", "camera " + CodigoDeBarras("foto"), "tap Tirar Foto", "tap Salvar");
+            Entrega(0, "camera " + CodigoDeBarras("foto"), "tap Tirar Foto");
             Ate("Total: 005");
             Transfere();
 
