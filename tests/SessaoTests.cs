@@ -60,6 +60,12 @@ namespace LorriLin.Tests
             Inicia();
             Ate("[fmrListadeVolumes]");
             Assert.Equal("", Acesso.Hash);
+
+            SobeServidor(Estado.Carrega(Path.Combine(AppContext.BaseDirectory, "dados.json")));
+            new SuporteBLL().Usuario_Grava("joao", "1234", "S", "", "", "");
+            Inicia();
+            Ate("[fmrListadeVolumes]");
+            Assert.NotEqual("", Acesso.Hash);
         }
 
         [Fact]
@@ -110,7 +116,7 @@ namespace LorriLin.Tests
             Cmd("type txtSenhaAtual 1234", "tap Alterar a senha");
             Ate("Informe a senha nova e a confirmação");
             Cmd("type txtSenhaNova 123", "type txtSenhaNova2 123", "tap Alterar a senha");
-            Ate("Informe entre 6 e 10 caracteres");
+            Ate("Informe entre 4 e 20 caracteres");
             Cmd("type txtSenhaNova 98765", "tap Alterar a senha");
             Ate("A senha nova e confirmação estão diferentes");
             Cmd("type txtSenhaAtual 0000", "type txtSenhaNova2 98765", "tap Alterar a senha");

@@ -178,7 +178,9 @@ namespace LorriLin.Telas
                         Rtn = auth.Login(Usuario.Hash, clsVG.validacaoHash);
                     }
 
-                    if (Rtn == "")
+                    // An empty stored hash was never validated, so it also falls back to the
+                    // saved login and password.
+                    if (Rtn == "" && Usuario.Hash != "")
                     {
                         Acesso.Senha = Usuario.Senha;
                         Acesso.Usuario = Usuario.Login;

@@ -81,7 +81,7 @@ namespace LorriLin.Telas
             else if (txtSenhaNova.Text.Length < 4 || txtSenhaNova.Text.Length > 20)
             {
                 // The accepted length is 4 to 20 characters, counted after trimming.
-                lblMensagem.Text = "Informe entre 6 e 10 caracteres";
+                lblMensagem.Text = "Informe entre 4 e 20 caracteres";
             }
             else if (txtSenhaNova.Text != txtSenhaNova2.Text)
             {
