@@ -25,6 +25,12 @@ namespace LorriLin.Tests
             Ate("Nenhuma encomenda encontrada nessa data!");
             Cmd("date dtExpedicao " + System.DateTime.Today.ToString("dd/MM/yyyy"), "tap Carregar viagem");
             Ate("A relação de entrega já está atualizada!");
+
+            Servidor.Estado.ocorrencias.Clear();
+            Servidor.Estado.Retira(1008);
+            Cmd("date dtExpedicao " + System.DateTime.Today.AddDays(1).ToString("dd/MM/yyyy"), "date dtExpedicao " + System.DateTime.Today.ToString("dd/MM/yyyy"), "tap Carregar viagem");
+            Ate("Nenhum código de ocorrência encontrado!");
+            Assert.Equal(4, suporte.CodigoOcorrencia_Consulta("insucesso").Count);
         }
 
         [Fact]
@@ -124,9 +130,20 @@ namespace LorriLin.Tests
             Ate("[frmOpcoesdeBaixa]");
             Cmd("tap Registrar o protocolo");
             Ate("[frmProtocolar]");
-            Cmd("tap Salvar");
-            Ate("exige que exista uma imagem");
-            Cmd("ok", "camera " + CodigoDeBarras("foto"), "tap Tirar Foto");
+            foreach (var semFoto in new[] { "tap Tirar Foto", "tap Escolher Foto" })
+            {
+                Cmd("tap Assinar na tela");
+                Ate("[frmColetaAssinatura]");
+                Cmd("sign", "tap Salvar comprovante");
+                Ate("[imagem ");
+                Cmd(semFoto);
+                if (semFoto == "tap Tirar Foto")
+                    Cmd("ok");
+                Cmd("tap Salvar");
+                Ate("exige que exista uma imagem");
+                Cmd("ok");
+            }
+            Cmd("camera " + CodigoDeBarras("foto"), "tap Tirar Foto");
             var tela = Ate("_c.jpg]");
             string foto = tela.Substring(tela.IndexOf("[imagem ") + 8).Split(']')[0];
             Cmd("tap Rotacionar manualmente");

@@ -79,6 +79,9 @@ namespace LorriLin.Telas
             try
             {
                 MinhaImagem.Source = null;
+                // The file goes with the preview, so a signature or photo that is no longer shown
+                // is never saved with the delivery.
+                clsVG.Arquivo = "";
                 Acao = "TIRAR FOTO";
 
                 await CrossMedia.Current.Initialize();
@@ -123,8 +126,8 @@ namespace LorriLin.Telas
                     return;
                 }
 
-                // clsVG.Arquivo changes only after the size check passes. A refused photo leaves
-                // the earlier file value in place, even though the preview is already cleared.
+                // clsVG.Arquivo is set only after the size check passes, so a refused photo
+                // leaves no file, as the cleared preview shows.
                 clsVG.Arquivo = NomeArquivo;
                 MinhaImagem.Source = ImageSource.FromFile(NomeArquivo);
             }
@@ -142,6 +145,7 @@ namespace LorriLin.Telas
             {
                 Acao = "ESCOLHER FOTO";
                 MinhaImagem.Source = null;
+                clsVG.Arquivo = "";
 
                 await CrossMedia.Current.Initialize();
 
@@ -250,9 +254,8 @@ namespace LorriLin.Telas
 
                     BtnSalvar.Text = "Salvando (1 de 3)...";
 
-                    // The photo requirement checks clsVG.Arquivo, which holds the last signature
-                    // or photo file. It is cleared only in the constructor, so a file captured
-                    // earlier on this page also counts.
+                    // The photo requirement checks clsVG.Arquivo, which holds the signature or
+                    // photo file shown on this page.
                     if (dt.sexigefotobaixaentrega == "S" && clsVG.Arquivo.Trim() == "")
                     {
                         Erro = "A configuração para essa entrega exige que exista uma imagem para efetuar a baixa como entregue";

@@ -203,7 +203,6 @@ namespace LorriLin.Code.BLL
 
                         if (Json_Retorno_Primario.Erro_execucao == "")
                         {
-                            banco.Cria_Tabela_Ocorrencia(true);
                             TabelaCodigoOcorrenciaDTO[] Lista = JsonConvert.DeserializeObject<TabelaCodigoOcorrenciaDTO[]>(Json_Retorno_Primario.table.ToString());
                             if (Lista.Length != 0)
                             {
@@ -213,6 +212,7 @@ namespace LorriLin.Code.BLL
                                 }
                                 else
                                 {
+                                    banco.Cria_Tabela_Ocorrencia(true);
                                     foreach (TabelaCodigoOcorrenciaDTO item in Lista)
                                     {
                                         banco.Executa.Insert(item);
@@ -258,7 +258,6 @@ namespace LorriLin.Code.BLL
 
                         if (Json_Retorno_Primario.Erro_execucao == "")
                         {
-                            banco.Cria_Tabela_GrauRelacionamento(true);
                             TabelaGrauRelacionamentoDTO[] Lista = JsonConvert.DeserializeObject<TabelaGrauRelacionamentoDTO[]>(Json_Retorno_Primario.table.ToString());
                             if (Lista.Length != 0)
                             {
@@ -268,6 +267,7 @@ namespace LorriLin.Code.BLL
                                 }
                                 else
                                 {
+                                    banco.Cria_Tabela_GrauRelacionamento(true);
                                     foreach (TabelaGrauRelacionamentoDTO item in Lista)
                                     {
                                         banco.Executa.Insert(item);
@@ -1091,6 +1091,9 @@ namespace LorriLin.Code.BLL
                         banco.Executa.Update(item);
 
                     }
+                    // The group they leave counts those volumes no more, so the map shows what is
+                    // left in it.
+                    banco.Executa.Execute("update Agrupamento set QtdVolumes=QtdVolumes-? where IdAgrupamento=?", ListaEncomendas.Count, idAgrupamento);
                 }
             }
             catch (Exception Erro)
