@@ -73,6 +73,11 @@ namespace LorriLin.Tests
             var tela = Ate("[frmRotaOtimizacao]");
             Assert.Contains("Insucesso: 1", tela);
             Assert.Contains("Pendentes: 7", tela);
+            var chaves = Servidor.Estado.chavesMapa.ToList();
+            Servidor.Estado.chavesMapa.Clear();
+            Cmd("tap Otimizar!");
+            Ate("Não foi possível otimizar a viagem!");
+            Servidor.Estado.chavesMapa.AddRange(chaves);
             Cmd("tap Otimizar!");
             Assert.Contains("Fim do processamento", Ate("Pontos de parada: 5"));
             Assert.Equal(new[] { 1, 1, 1, 2, 3, 4, 5 }, new[] { 1001, 1002, 1003, 1007, 1008, 1004, 1006 }.Select(id => Encomenda(id).idOrdemEntregaMotorista));
@@ -99,6 +104,11 @@ namespace LorriLin.Tests
             foreach (var (latitude, titulo) in new[] { ("-23.55", "5"), ("-23.51", "1"), ("-23.54", "4"), ("-23.52", "2"), ("-23.53", "3") })
                 mapa.AdicionaPonto(latitude, "-46.60", titulo, "", "");
             Assert.Equal(new[] { "0", "1", "2", "3", "4", "5" }, mapa.Retorna_Pontos_Otimizados().Select(p => p.Titulo));
+
+            var vizinhos = new clsMapAPI { APIMapChave = "chave-mapa-lorrilin" };
+            foreach (var (latitude, titulo) in new[] { ("-23.50", "0"), ("-23.51", "1"), ("-23.510001", "2") })
+                vizinhos.AdicionaPonto(latitude, "-46.60", titulo, "", "");
+            Assert.Equal(new[] { "0", "1", "2" }, vizinhos.Retorna_Pontos_Otimizados().Select(p => p.Titulo));
 
             var recusado = new clsMapAPI { APIMapChave = "chave-desconhecida" };
             recusado.AdicionaPonto("-23.50", "-46.60", "0", "", "");

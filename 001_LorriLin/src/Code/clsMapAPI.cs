@@ -720,8 +720,10 @@ namespace LorriLin.Code
             }   
             catch (Exception ex)
             {
-                // -1 marks a failure. Callers must not add it to other distances.
+                // -1 marks a failure. Callers must not add it to other distances, and the part of
+                // the route already built is dropped, so Retorna_Caminho never keeps it as whole.
                 totaldistancia = -1;
+                pontosCaminho.Clear();
                 System.Console.WriteLine(ex.Message);
             }
             return totaldistancia;
@@ -885,8 +887,8 @@ namespace LorriLin.Code
                     case 4: InstrucaoOuNome = "Vire ligeiramente à esquerda em direção a {0}"; break;
                     case 5: InstrucaoOuNome = "Vire ligeiramente à direita em direção a {0}"; break;
                     case 6: InstrucaoOuNome = "Continue em frente para {0}"; break;
-                    case 10: InstrucaoOuNome = "Chegar em  {0} à esquerda"; break;
-                    case 11: InstrucaoOuNome = "Siga para noroeste na {0}"; break;
+                    case 10: InstrucaoOuNome = "Chegar em  {0}"; break;
+                    case 11: InstrucaoOuNome = "Siga na {0}"; break;
                     case 12: InstrucaoOuNome = "Mantenha-se à esquerda em direção a {0}"; break;
                     case 13: InstrucaoOuNome = "Mantenha-se à direita em direção a {0}"; break;
                 }
@@ -946,13 +948,12 @@ namespace LorriLin.Code
                 int proxmenorFora = 0;
 
                 //Verifica a menor distância
-                //ZERO NUNCA ENTRA POIS ZERO É A DISTANCIA ENTRE ELE MESMO
                 //Armazena a ordem de pontos pelas respostas dentro da lista Ordem e descarta quem já está nela
                 foreach (var diff in distancias)
                 {
-                    // A distance of exactly 0 is skipped because that is the point itself. The
-                    // side effect is that a separate stop at zero road distance is never chosen.
-                    if ((diff != 0) && (diff < comparacao))
+                    // The point itself is already in Ordem, so it is skipped there and not by its
+                    // zero distance; a separate stop at zero road distance is still chosen.
+                    if (diff < comparacao)
                         if (!Ordem.Contains((proxmenorFora+ Deslocamento)))
                         {
                             comparacao = diff ;

@@ -180,9 +180,9 @@ namespace LorriLin.Telas
                         }
 
                         // The joined coordinate string acts as a key for the pending set: if it
-                        // equals the one stored on the last run, the route is treated as already
-                        // optimised and nothing is recomputed. Example: two stops give
-                        // "|lat1,lon1|lat2,lon2".
+                        // equals the one kept from the last run without error, the route is
+                        // treated as already optimised and nothing is recomputed. Example: two
+                        // stops give "|lat1,lon1|lat2,lon2".
                         if ((coordenadas != "") && (coordenadas != clsVG.Rota_Volumes_coordenadas))
                         {
                             clsVG.Rota_PontosdeEntrega = "";
@@ -348,6 +348,11 @@ namespace LorriLin.Telas
                 AtualizaMensagem(false, "Erro: " + ex.Message, true);
             }
 
+            // A run that ended in error leaves no stored key, so a retry with the same pending
+            // parcels computes the route again.
+            if (Erro)
+                clsVG.Rota_Volumes_coordenadas = "";
+
             // Clearing the flag here, after every branch and the catch, is what lets the
             // one-second timer stop and hide the activity indicator; an early return above this
             // line would leave it spinning.
@@ -380,6 +385,11 @@ namespace LorriLin.Telas
 
         private void btnOtimizar_Rota_Click(object sender, EventArgs e)
         {
+            // A run already under way is left to finish; a second one would share its map and
+            // parcels.
+            if (EmExecucao)
+                return;
+
             lblTotaldeParadas.Text = "";
             lblTotalKmAproximado.Text = "";
             lblMensagem.TextColor = Color.Black;
