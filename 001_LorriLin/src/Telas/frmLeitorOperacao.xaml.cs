@@ -28,10 +28,9 @@ namespace LorriLin.Telas
             base.OnAppearing();
             clsVG.Tela_Ativa = clsVG.Tela_Operacao_Leitor_Codigo_Barras;
 
-            // The scan runs on a pool thread so OnAppearing returns without waiting; OpenScan then
-            // sets label text from that thread and has no exception handling around the task
-            // itself.
-            Task.Run(() => OpenScan());
+            // The scan is queued on the main thread, so OnAppearing returns without waiting and
+            // OpenScan sets the labels from the thread that owns them.
+            Device.BeginInvokeOnMainThread(async () => await OpenScan());
         }
 
         protected override void OnDisappearing()

@@ -21,7 +21,7 @@ namespace LorriLin.Telas
 
             ExecutaLogOut();
         }
-        private void ExecutaLogOut()
+        private async void ExecutaLogOut()
         {
             string retornoTransferencia;
             // An empty Hash means no active session, so the server calls are skipped.
@@ -31,14 +31,15 @@ namespace LorriLin.Telas
                 {
                     retornoTransferencia = "";
 
-                    suporte.Respostas_Nao_Lidas_Consulta_Servidor_e_Envia_Leitura("");
                     // Unwrap makes t2 finish only when the awaited transfer finishes; without it,
-                    // WaitAll would return once the async lambda reached its first await.
+                    // the await would end once the async lambda reached its first await. The
+                    // server calls run off the UI thread, which stays free while they last.
                     var t2 = Task.Factory.StartNew(async () =>
                     {
+                        suporte.Respostas_Nao_Lidas_Consulta_Servidor_e_Envia_Leitura("");
                         retornoTransferencia = await suporte.Transferencia_Executa("", true);
                     }).Unwrap();
-                    Task.WaitAll(t2);
+                    await t2;
 
                     Autenticacao n = new Autenticacao();
                     suporte.Usuario_Grava(Acesso.Usuario, Acesso.Senha, "N", "", "", "");
@@ -47,8 +48,10 @@ namespace LorriLin.Telas
                 }
                 catch (Exception err)
                 {
-                    // Any failure above leaves MainPage unchanged, keeping this screen shown.
+                    // Any failure above leaves MainPage unchanged, keeping this screen shown, and
+                    // tells the driver why.
                     System.Console.WriteLine("Erro no logout:" + err.Message);
+                    await DisplayAlert("Ops", "Erro no logout:" + err.Message, "OK");
                 }
             }
             else
