@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using LorriLin.Code.BLL;
 using LorriLin.Code.DTO;
 using Xamarin.Forms;
@@ -78,9 +79,9 @@ namespace LorriLin.Telas
             try
             {
                 this.ExtratoAnalitico.ItemsSource = null;
-                // Clearing the list empties CurrentSelection, so this line throws on that event
-                // and the catch turns it into an alert.
-                string id = ((ViewExtratoMotoristaSintetico)e.CurrentSelection[0]).id.ToString() ?? "";
+                // Clearing the list empties CurrentSelection; that event gives no id and leaves
+                // the detail list empty.
+                string id = ((ViewExtratoMotoristaSintetico)e.CurrentSelection.FirstOrDefault())?.id.ToString() ?? "";
                 if (id != "")
                 {
                     // The date is read again from the picker, which matches the summary because

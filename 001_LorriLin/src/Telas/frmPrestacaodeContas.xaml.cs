@@ -64,7 +64,7 @@ namespace LorriLin.Telas
                 scdremessa = scdremessa.ToLower().Contains("todas") ? "" : scdremessa;
                 // The search text arrives already trimmed and lower-cased, so an empty search
                 // matches every parcel through Contains(""). A null consumer, street or parcel
-                // code throws here and is only logged.
+                // code throws here and is shown to the driver.
                 var query = prestacaodecontas.Where(encomenda => (encomenda.sdscconsumidor.Trim().ToLowerInvariant().Contains(pesquisa) || encomenda.slogradouro.Trim().ToLowerInvariant().Contains(pesquisa) || encomenda.scdencomenda.Trim().ToLowerInvariant().Contains(pesquisa))&& (scdremessa=="" || encomenda.scdremessa == scdremessa));
                 // Sorting before grouping puts the status groups in alphabetical order, which is
                 // also the order of the summary picker.
@@ -92,6 +92,7 @@ namespace LorriLin.Telas
             catch (Exception ex)
             {
                 Console.WriteLine("Erro:" + ex.Message);
+                DisplayAlert("Ops", ex.Message, "OK");
             }
         }
 
@@ -151,6 +152,8 @@ namespace LorriLin.Telas
                          .ToList();
                 lstView.ItemsSource = DadosAgrupados;
                 int total = 0;
+                // The filter raised above already filled the summary, so it starts again here.
+                resumoDTOs.Clear();
                 foreach (ObservableGroupCollection<string, ViewPrestacaodeContasDTO> group in DadosAgrupados)
                 {
                     resumoDTOs.Add(new ViewPrestacaodeContasResumoDTO { nqtdvolumes = group.Count, status = group[0].situacaoParaentregador, resumo = group[0].situacaoParaentregador.Trim() + " (" + group.Count.ToString().PadLeft(3, '0') + ")" });
