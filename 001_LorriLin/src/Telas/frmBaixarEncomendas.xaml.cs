@@ -65,6 +65,7 @@ namespace LorriLin.Telas
         /// </summary>
         private void BaixarEncomendas(string dtExpedicao)
         {
+            bool IniciouSincronismo = false;
             try
             {
                 Erro = "";
@@ -97,6 +98,10 @@ namespace LorriLin.Telas
                     // The flag is set before the background task starts, so a second tap or
                     // another sync sees the download as already running.
                     clsVG.API_Sincronismo_Em_Execucao = true;
+                    IniciouSincronismo = true;
+                    // Set here too, so the timer's first tick cannot find the download finished
+                    // before the background task has started.
+                    EmExecucao = true;
                     Task.Run(() => BaixarViagem(dtExpedicao));
 
                     // Polls once a second on the UI thread; returning EmExecucao keeps the timer
@@ -129,10 +134,11 @@ namespace LorriLin.Telas
             }
             catch (Exception ex)
             {
-                // Clears the spinner and the shared flag so a failed check does not block later
-                // downloads.
+                // Clears the spinner, and the shared flag when this screen set it, so a failed
+                // check does not block later downloads nor free a sync started elsewhere.
                 acRun.IsRunning = false;
-                clsVG.API_Sincronismo_Em_Execucao = false;
+                if (IniciouSincronismo)
+                    clsVG.API_Sincronismo_Em_Execucao = false;
                 DisplayAlert("Ops", ex.Message, "OK");
             }
         }
