@@ -20,6 +20,7 @@ namespace LorriLin.Telas
         bool TimerEmExecucao = false;
         bool EmExecucao = false;
         string retornoTransferencia = "";
+        int Temporizador = 0;
         public frmMonitordeTransferencia()
 		{
 			InitializeComponent();
@@ -41,7 +42,7 @@ namespace LorriLin.Telas
             }
             InicializaTemporizador();
 
-            lblmensagem.IsVisible = false;
+            lblmensagem.IsVisible = lblmensagem.Text != "";
 
             // Mirrors a global flag, so the button stays disabled on return to the screen while an
             // upload is still marked as running.
@@ -101,8 +102,8 @@ namespace LorriLin.Telas
         }
         private void btnUpload_Clicked(object sender, EventArgs e)
         {
-            // Disabled before anything else so a second tap cannot start a parallel upload; only
-            // the poll's final tick enables it again.
+            // Disabled before anything else so a second tap cannot start a parallel upload; the
+            // poll's final tick enables it again, or this method when no upload starts.
             btnUpload.IsEnabled = false;
             try
             {
@@ -142,11 +143,13 @@ namespace LorriLin.Telas
                 else
                 {
                     retornoTransferencia = "A transferência só pode ser feita on-line, tente logar novamente.";
+                    btnUpload.IsEnabled = true;
                 }
             }
             catch (Exception ex)
             {
                 retornoTransferencia = "Erro: " + ex.Message;
+                btnUpload.IsEnabled = true;
             }
             // When the upload has started, this shows whatever retornoTransferencia held from an
             // earlier run until the poll replaces it.
@@ -203,6 +206,10 @@ namespace LorriLin.Telas
             }
             catch (Exception ex)
             {
+                // The label tells of the failure even when no alert is wanted, since the list
+                // was already cleared.
+                lblmensagem.Text = ex.Message;
+                lblmensagem.IsVisible = true;
                 if (exibeMensagemErro)
                 {
                     // Not awaited; the alert is only shown, never waited on.
@@ -242,10 +249,15 @@ namespace LorriLin.Telas
         public void InicializaTemporizador()
         {
             AtualizaDadosdoTimer = true;
+            // Each start takes a new number, so a timer left from an earlier visit ends at its
+            // next tick instead of running beside this one.
+            int numero = ++Temporizador;
             // The interval comes from a global setting in seconds; the loop continues while the
             // callback returns true.
             Device.StartTimer(TimeSpan.FromSeconds(LorriLin.Code.clsVG.API_Temporizador_Em_Segundos), () =>
             {
+                if (numero != Temporizador)
+                    return false;
                 AtualizarInformacoesdaTela();
                 return AtualizaDadosdoTimer;
             });

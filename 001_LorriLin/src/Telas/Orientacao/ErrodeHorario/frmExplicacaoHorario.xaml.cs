@@ -11,6 +11,7 @@ namespace LorriLin.Telas.Orientacao.ErrodeHorario
     public partial class frmExplicacaoHorario : ContentPage
     {
         bool AtualizaDadosdoTimer;
+        int Temporizador = 0;
 
         public frmExplicacaoHorario()
         {
@@ -45,9 +46,13 @@ namespace LorriLin.Telas.Orientacao.ErrodeHorario
             // Set before starting so each tick keeps the timer repeating until OnDisappearing
             // clears it.
             AtualizaDadosdoTimer = true;
+            // A newer start ends this timer at its next tick, so only one runs at a time.
+            int numero = ++Temporizador;
 
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                if (numero != Temporizador)
+                    return false;
                 AtualizaInformacoesdoHorario();
 
                  System.Console.WriteLine("Timer da atualização das informações do sistema");

@@ -12,6 +12,7 @@ namespace LorriLin.Telas.Orientacao.Informacoes
     {
 		//Variavel que armazena se o temporizador de atualizar os labels deve estar habilitado ou não
 		private bool AtualizaDadosdoTimer;
+		private int Temporizador = 0;
 		private SuporteBLL suporte = new SuporteBLL();
 		public frmInformacoesDispositivo()
         {
@@ -40,9 +41,12 @@ namespace LorriLin.Telas.Orientacao.Informacoes
 		{
 			AtualizaDadosdoTimer = true;
 			// The callback runs every second while it returns true; clearing the flag in
-			// OnDisappearing ends the timer on its next tick.
+			// OnDisappearing, or a newer start, ends the timer on its next tick.
+			int numero = ++Temporizador;
 			Device.StartTimer(TimeSpan.FromSeconds(1), () =>
 			 {
+				 if (numero != Temporizador)
+					 return false;
 				 AtualizaInformacoesdoPainel();
 				 Console.WriteLine("Timer da atualização das informações do sistema");
 				 return AtualizaDadosdoTimer;
@@ -83,9 +87,9 @@ namespace LorriLin.Telas.Orientacao.Informacoes
 			BtnAZerarCiclo.IsEnabled = clsVG.API_Erro_Execucao_Sincronismo > 0;
 
 			int DiferencaEmHorasEmRelacaoAoServidor = DorvaLorDAL.Servidor_Diferenca_Horas();
-			// When the phone clock is at or beyond the tolerance from the server, both times turn
+			// When the phone clock is beyond the tolerance from the server, both times turn
 			// red and the phone time gets the hour gap appended, e.g. " (3h)".
-			if (DiferencaEmHorasEmRelacaoAoServidor >= clsVG.ToleranciaEmHorasdoCelularEmRelacaoAoServidor)
+			if (DiferencaEmHorasEmRelacaoAoServidor > clsVG.ToleranciaEmHorasdoCelularEmRelacaoAoServidor)
 			{
 				lblHorarioLocal.TextColor = Color.Red;
 				lblHorarioServidor.TextColor = Color.Red;
