@@ -287,7 +287,7 @@ namespace LorriLin.Code
             {
                 f = dt.Substring(0, 4) + "-" + dt.Substring(4, 2) + "-" + dt.Substring(6, 2);
             }
-            else if (Formato == "compactadatahora" && dt.Length >= 8)
+            else if (Formato == "compactadatahora" && dt.Length >= 10)
             {
                 // This branch reads the other way: the input is "dd/MM/yyyy[ HH:mm[:ss]]", so
                 // "05/03/2024 14:30" gives "202403051430" followed by "00".
@@ -404,9 +404,10 @@ namespace LorriLin.Code
             }
             catch (Exception ex)
             {
-                // Errors are only logged; the caller gets no signal, and the file may be left
-                // truncated if the failure happens after File.Create.
+                // Errors are logged and raised to the caller, which shows them; the file may be
+                // left truncated if the failure happens after File.Create.
                 Console.WriteLine("Erro no processo de rotação de imagem:" + ex.Message);
+                throw new Exception(ex.Message);
             }
         }
         /// <summary>

@@ -51,8 +51,9 @@ namespace LorriLin.Telas
                     Directory.CreateDirectory(Pasta);
 
                 SignatureImageFormat format = SignatureImageFormat.Jpeg;
-                // A null stream means the pad holds no signature, which leads to the prompt below.
-                Stream stream = await Pad.GetImageStreamAsync(format, true, true);
+                // A null stream means the pad holds no signature, which leads to the prompt below;
+                // any other is released when this block ends.
+                using Stream stream = await Pad.GetImageStreamAsync(format, true, true);
 
                 if (stream != null)
                 {

@@ -26,8 +26,7 @@ namespace LorriLin.Telas
         {
             clsVG.Tela_Ativa = clsVG.Tela_Motorista_Mapa;
 
-            // Runs on every appearance, so returning to this page adds the same pins again on top
-            // of the existing ones.
+            // Runs on every appearance; the pins are laid again from the current addresses.
             CarregaEnderecosNoMapa();
         }
 
@@ -40,6 +39,7 @@ namespace LorriLin.Telas
         {
             try
             {
+                Mapa.Pins.Clear();
                 var sErro = "";
                 var lCoordenadasJaValidadas = false;
 

@@ -255,7 +255,7 @@ namespace LorriLin.Telas
                 logr = logr.Trim();
                 string cep = txtCep.Text.Trim();
 
-                Plugin.ExternalMaps.CrossExternalMaps.Current.NavigateTo((txtConsumidor.Text), logr, (txtcidade.Text), (txtestado.Text), (cep), "Brasil", "BRL", Plugin.ExternalMaps.Abstractions.NavigationType.Driving);
+                Plugin.ExternalMaps.CrossExternalMaps.Current.NavigateTo((txtConsumidor.Text), logr, (txtcidade.Text), (txtestado.Text), (cep), "Brasil", "BR", Plugin.ExternalMaps.Abstractions.NavigationType.Driving);
             }
             else
             {

@@ -86,10 +86,17 @@ namespace LorriLin.Telas
 
         private void Rotacionar(object sender, EventArgs e)
         {
-            if (clsVG.Arquivo != "")
+            try
             {
-                clsFuncoes.Image_Rotate(clsVG.Arquivo, -90);
-                MinhaImagem.Source = ImageSource.FromFile(clsVG.Arquivo);
+                if (clsVG.Arquivo != "")
+                {
+                    clsFuncoes.Image_Rotate(clsVG.Arquivo, -90);
+                    MinhaImagem.Source = ImageSource.FromFile(clsVG.Arquivo);
+                }
+            }
+            catch (Exception ex)
+            {
+                DisplayAlert("Ops", "Aconteceu um erro ao rotacionar a imagem: " + ex.Message, "OK");
             }
         }
 

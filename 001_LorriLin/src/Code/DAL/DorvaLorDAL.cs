@@ -349,7 +349,7 @@ namespace LorriLin.Code.DAL
                     if (Retorno_API_data_Ret != "")
                     {
                         DateTime vAgoraServidorCorreto = UltimaDataServidor.AddSeconds(vTempofrompego.TotalSeconds);
-                        TimeSpan Duracao = UltimaDataServidor.Subtract(vAgora);
+                        TimeSpan Duracao = vAgoraServidorCorreto.Subtract(vAgora);
                         Retorno_API_data_Ret = vAgoraServidorCorreto.ToString("yyyyMMddHHmmss") + "|" + vAgoraServidorCorreto.ToString("yyyyMMdd") + "|" + vAgoraServidorCorreto.ToString("dd/MM/yyyy") + "|" + (Math.Round(Math.Abs((double)Duracao.TotalHours), 0).ToString());
                     }
 
@@ -475,9 +475,11 @@ namespace LorriLin.Code.DAL
                             if (nomeAlternativo != "")
                                 nomedoArquivo = nomeAlternativo;
 
-                            HttpClient vHttpClient = new HttpClient();
+                            // Both are released when this block ends, whether the post worked or
+                            // threw.
+                            using HttpClient vHttpClient = new HttpClient();
 
-                            MultipartFormDataContent form = new MultipartFormDataContent();
+                            using MultipartFormDataContent form = new MultipartFormDataContent();
 
                             BinaryReader br = new BinaryReader(new FileStream(nomedoArquivocomDiretorio, FileMode.Open, FileAccess.Read));
                             // read the file content into a byte array
@@ -493,8 +495,6 @@ namespace LorriLin.Code.DAL
                             // Any status other than success throws here and comes back as the
                             // returned message.
                             vHttpresponseMessage.EnsureSuccessStatusCode();
-
-                            vHttpClient.Dispose();
                         }
                         catch (Exception e)
                         {
