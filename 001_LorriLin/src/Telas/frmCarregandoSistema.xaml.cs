@@ -173,7 +173,7 @@ namespace LorriLin.Telas
                     Usuario.Hash = Usuario.Hash ?? "";
                     if (Usuario.Hash != "")
                     {
-                        // An empty result means the stored hash was accepted; only a non-empty
+                        // An empty result means the stored hash was accepted; a non-empty
                         // result falls back to the saved login and password.
                         Rtn = auth.Login(Usuario.Hash, clsVG.validacaoHash);
                     }
