@@ -11,4 +11,4 @@ sleep 2
 export LORRILIN_SERVIDOR="http://127.0.0.1:$PORTA"
 export LORRILIN_MAPA="http://127.0.0.1:$PORTA/v2/"
 export LORRILIN_GPS="${LORRILIN_GPS--23.5505,-46.6333}"
-dotnet 002_LorriLinDroidDAL/bin/Debug/net10.0/LorriLin.Droid.dll
+dotnet LorriLin.Droid/bin/Debug/net10.0/LorriLin.Droid.dll
