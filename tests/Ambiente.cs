@@ -104,7 +104,7 @@ namespace LorriLin.Tests
         {
             Inicia();
             Entra();
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
             Abre(1);
             Cmd("tap Carregar viagem");
             Ate("Total: 008");
@@ -120,7 +120,7 @@ namespace LorriLin.Tests
             if (foto != null)
                 Cmd("camera " + foto, "tap Tirar Foto");
             Cmd("pick cboOcorrencia " + codigo, "type txtObservacao portão fechado", "tap Salvar");
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
         }
 
         /// <summary>A delivery recorded on a row of the trip list, back on the list.</summary>
@@ -131,7 +131,7 @@ namespace LorriLin.Tests
             Cmd("tap Registrar o protocolo");
             Cmd(comandos);
             Cmd("tap Salvar");
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
         }
 
         /// <summary>The pending events sent from the transfer monitor.</summary>

@@ -18,7 +18,7 @@ namespace LorriLin.Tests
             Entra("joao", "errada");
             Ate("Usuário ou senha inválidos!");
             Entra();
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
         }
 
         [Fact]
@@ -26,14 +26,14 @@ namespace LorriLin.Tests
         {
             Inicia();
             Entra();
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
             Abre(17);
             Ate("[frmLogin]");
             DerrubaServidor();
             Entra("joao", "outra");
             Ate("Sistema Off-line impossível validar usuário e senha!");
             Entra();
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
             Assert.Equal("", Acesso.Hash);
         }
 
@@ -42,29 +42,29 @@ namespace LorriLin.Tests
         {
             Inicia();
             Entra();
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
             string sessao = Acesso.Hash;
 
             Inicia();
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
             Assert.Equal(sessao, Acesso.Hash);
 
             DerrubaServidor();
             SobeServidor(Estado.Carrega(Path.Combine(AppContext.BaseDirectory, "dados.json")));
             Inicia();
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
             Assert.NotEqual(sessao, Acesso.Hash);
             Assert.NotEqual("", Acesso.Hash);
 
             DerrubaServidor();
             Inicia();
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
             Assert.Equal("", Acesso.Hash);
 
             SobeServidor(Estado.Carrega(Path.Combine(AppContext.BaseDirectory, "dados.json")));
             new SuporteBLL().Usuario_Grava("joao", "1234", "S", "", "", "");
             Inicia();
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
             Assert.NotEqual("", Acesso.Hash);
         }
 
@@ -73,7 +73,7 @@ namespace LorriLin.Tests
         {
             Inicia();
             Entra();
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
             Abre(17);
             Ate("[frmLogin]");
             Inicia();
@@ -108,7 +108,7 @@ namespace LorriLin.Tests
         {
             Inicia();
             Entra();
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
             Abre(9);
             Ate("[frmSistemaAlterarSenha]");
             Cmd("tap Alterar a senha");
@@ -126,7 +126,7 @@ namespace LorriLin.Tests
             Entra("joao", "1234");
             Ate("Usuário ou senha inválidos!");
             Entra("joao", "98765");
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
         }
 
         [Fact]
@@ -148,7 +148,7 @@ namespace LorriLin.Tests
             Assert.Contains("txtUsuario (Usuário): joao", Ate("[frmLogin]"));
             Assert.Null(Encomenda(1001));
             Entra();
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
             new Autenticacao().Logout();
             Abre(10);
             Cmd("type txtSenha 1234", "tap Limpar");

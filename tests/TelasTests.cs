@@ -19,7 +19,7 @@ namespace LorriLin.Tests
             Abre(0);
             Cmd("menu");
             Ate("Transferências pendentes (1)");
-            var telas = new[] { "fmrListadeVolumes", "frmBaixarEncomendas", "frmLeitorCodigodeBarras", "frmConsultarMensagem", "frmMonitordeTransferencia", "frmMapa", "frmRotaOtimizacao", "frmPrestacaodeContas", "frmPagamentoEntregador", "frmSistemaAlterarSenha", "frmSistemaLimpaBanco", "frmSolucaodeProblemas", "frmLeitorOperacao", "frmRecebimentoAvulso", "frmViagensdeEntrega", "frmDashboard", "frmConferirViagem" };
+            var telas = new[] { "frmListadeVolumes", "frmBaixarEncomendas", "frmLeitorCodigodeBarras", "frmConsultarMensagem", "frmMonitordeTransferencia", "frmMapa", "frmRotaOtimizacao", "frmPrestacaodeContas", "frmPagamentoEntregador", "frmSistemaAlterarSenha", "frmSistemaLimpaBanco", "frmSolucaodeProblemas", "frmLeitorOperacao", "frmRecebimentoAvulso", "frmViagensdeEntrega", "frmDashboard", "frmConferirViagem" };
             for (int item = 0; item < telas.Length; item++)
             {
                 Abre(item);
@@ -48,7 +48,7 @@ namespace LorriLin.Tests
             Environment.SetEnvironmentVariable("LORRILIN_GPS", null);
             Inicia();
             Entra();
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
             Abre(5);
             Ate("Mapa: centro -23.55031, -46.63639 raio 1000 m");
             Environment.SetEnvironmentVariable("LORRILIN_GPS", Gps);
@@ -85,7 +85,7 @@ namespace LorriLin.Tests
             Cmd("tap Otimizar!");
             Ate("A viagem já está otimizada.");
             Abre(0);
-            Assert.Contains("(1) NN: 101", Ate("[fmrListadeVolumes]"));
+            Assert.Contains("(1) NN: 101", Ate("[frmListadeVolumes]"));
             Abre(6);
             Cmd("tap Cancelar otimização", "yes");
             Ate("[frmRotaOtimizacao]");
@@ -159,7 +159,7 @@ namespace LorriLin.Tests
         {
             Inicia();
             Entra();
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
             Abre(11);
             Cmd("tap Problemas com a localização");
             Ate("[frmExplicacaoGPS]");
@@ -169,7 +169,7 @@ namespace LorriLin.Tests
             Cmd("tap Testar acesso a localizacao!");
             Ate("Erro gps: LOCATION SERVICES ARE NOT ENABLED ON DEVICE.");
             Cmd("tap Retornar para o sistema");
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
 
             Abre(11);
             Cmd("tap Problemas com o horário do celular");
@@ -180,7 +180,7 @@ namespace LorriLin.Tests
             Cmd("ok");
             Ate("[frmExplicacaoHorario]");
             Cmd("tap Retornar para o sistema");
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
             Abre(11);
             DerrubaServidor();
             Cmd("tap Problemas com o horário do celular");
@@ -203,7 +203,7 @@ namespace LorriLin.Tests
         {
             Inicia();
             Entra();
-            Ate("[fmrListadeVolumes]");
+            Ate("[frmListadeVolumes]");
             Cmd("camera " + CodigoDeBarras("OP123"));
             Abre(12);
             Ate("Código de barras lido:OP123");

@@ -89,7 +89,7 @@ namespace LorriLin.Tests
             Ate("[Insucesso (ocorrência)]");
             Assert.DoesNotContain("A baixa acontecerá também", Tela);
             Cmd("back");
-            Assert.Equal(2, Ate("[fmrListadeVolumes]").Split("GRP 003").Length - 1);
+            Assert.Equal(2, Ate("[frmListadeVolumes]").Split("GRP 003").Length - 1);
         }
 
         [Fact]

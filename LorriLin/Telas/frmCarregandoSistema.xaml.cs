@@ -12,7 +12,7 @@ namespace LorriLin.Telas
     public partial class frmCarregandoSistema : ContentPage
     {
         private bool                        EmExecucao       = false;
-        private bool                        TimerSecondurario;
+        private bool                        TimerSecundario;
         private SuporteBLL                  suporte          = new SuporteBLL();
         private TabelaUsuarioDTO            Usuario          = new TabelaUsuarioDTO();
         private string                      Retorno          = "";
@@ -41,21 +41,21 @@ namespace LorriLin.Telas
             {
                 acRun.IsRunning = true;
                 EmExecucao = true;
-                TimerSecondurario = true;
+                TimerSecundario = true;
 
                 // Abre o botão de cancelar, caso o sistema fique enrolado.
 
-                                                                    Device.StartTimer(TimeSpan.FromSeconds(20), () =>
+                Device.StartTimer(TimeSpan.FromSeconds(20), () =>
                 {
-                    if (TimerSecondurario == true)
+                    if (TimerSecundario == true)
                     {
-                        TimerSecondurario = false;
+                        TimerSecundario = false;
                         BtnAcessar.IsVisible = true;
                     }
 
                     // Returning false ends this timer, so the fallback button appears at most
                     // once, 20 seconds in, unless the page has already disappeared.
-                    return TimerSecondurario;
+                    return TimerSecundario;
                 });
 
 
@@ -126,7 +126,7 @@ namespace LorriLin.Telas
 
             // Stops the 20 second timer so it does not show the button after the page has been
             // left.
-            TimerSecondurario = false;
+            TimerSecundario = false;
         }
 
 

@@ -40,7 +40,7 @@ namespace LorriLin.Telas
         protected override void OnAppearing()
         {
             // ChamaoGPS is async void and is not awaited, so Latitude and Longitude can still be 0
-            // when the button is pressed; CaclularRota treats 0,0 as no position.
+            // when the button is pressed; CalcularRota treats 0,0 as no position.
             ChamaoGPS();
             AtualizarInformacoesdaBaixa();
 
@@ -152,7 +152,7 @@ namespace LorriLin.Telas
             }
         }
 
-        private void CaclularRota()
+        private void CalcularRota()
         {
             //Somente se o GPS estiver ativo
 
@@ -398,7 +398,7 @@ namespace LorriLin.Telas
             EmExecucao = true;
 
             // The timer is the only path that copies Mensagem and Erro into the label, because
-            // CaclularRota runs on a worker thread and only stores them. It ticks each second on
+            // CalcularRota runs on a worker thread and only stores them. It ticks each second on
             // the UI thread and stops when EmExecucao turns false, so the last tick shows the
             // final message and totals.
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
@@ -423,7 +423,7 @@ namespace LorriLin.Telas
             // screen; all screen updates go through AtualizaMensagem with Direto false.
             Task.Run(() =>
             {
-                CaclularRota();
+                CalcularRota();
             });
 
         }
@@ -434,7 +434,7 @@ namespace LorriLin.Telas
             {
                 await DorvaLorDAL.PegaLocalizacao(true);
 
-                // A missing reading becomes 0, which CaclularRota rejects as no position. Parsing
+                // A missing reading becomes 0, which CalcularRota rejects as no position. Parsing
                 // uses the invariant culture so a decimal point is read the same on any device
                 // language.
                 string xLat = clsVG.LatitudeAtual == null ? "0" : clsVG.LatitudeAtual;

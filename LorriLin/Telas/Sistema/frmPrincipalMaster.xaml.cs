@@ -32,7 +32,7 @@ namespace LorriLin.Telas.Sistema
 
             Itens = new List<ItensMenuDTO>
             {
-                new ItensMenuDTO { Id = 0, Title = "Consultar viagem", TargetType = typeof(fmrListadeVolumes), Tela = clsVG.Tela_Motorista_Lista_de_Entregas },
+                new ItensMenuDTO { Id = 0, Title = "Consultar viagem", TargetType = typeof(frmListadeVolumes), Tela = clsVG.Tela_Motorista_Lista_de_Entregas },
                 new ItensMenuDTO { Id = 1, Title = "Baixar encomendas", TargetType = typeof(frmBaixarEncomendas), Tela = clsVG.Tela_Motorista_Baixar_Encomendas },
                 new ItensMenuDTO { Id = 2, Title = "Leitor de código de barras", TargetType = typeof(frmLeitorCodigodeBarras), Tela = clsVG.Tela_Motorista_Leitor_Codigo_Barras },
                 new ItensMenuDTO { Id = 3, Title = "Mensagens da base" + (Mensagens > 0 ? " (" + Mensagens + ")" : ""), TargetType = typeof(frmConsultarMensagem), Tela = clsVG.Tela_Motorista_Consultar_Mensagem },

@@ -11,12 +11,12 @@ using Xamarin.Forms.Xaml;
 namespace LorriLin.Telas.Sistema
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class fmrListadeVolumes : ContentPage
+    public partial class frmListadeVolumes : ContentPage
     {
         SuporteBLL suporte = new SuporteBLL();
         List<ViewListadeVolumes> encomendas = new List<ViewListadeVolumes>();
 
-        public fmrListadeVolumes()
+        public frmListadeVolumes()
         {
             InitializeComponent();
         }
