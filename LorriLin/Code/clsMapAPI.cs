@@ -304,7 +304,7 @@ namespace LorriLin.Code
                     // Reverses Encode: subtracting 63 recovers the group, the low 5 bits are
                     // accumulated low group first, and bit 0x20 (value >= 32) means another group
                     // follows.
-                    next5bits = (int)polylineChars[index++] - 63;
+                    next5bits = polylineChars[index++] - 63;
                     sum |= (next5bits & 31) << shifter;
                     shifter += 5;
                 } while (next5bits >= 32 && index < polylineChars.Length);
@@ -323,7 +323,7 @@ namespace LorriLin.Code
 
                 do
                 {
-                    next5bits = (int)polylineChars[index++] - 63;
+                    next5bits = polylineChars[index++] - 63;
                     sum |= (next5bits & 31) << shifter;
                     shifter += 5;
                 } while (next5bits >= 32 && index < polylineChars.Length);
@@ -506,11 +506,8 @@ namespace LorriLin.Code
 
                         //Pesquisa na matix, e locations vem sempre com Longitude e latitude em valores númericos
                         List<double> Location = pontosParaOtimizar.locations[0];
-                        // Each entry is stored as [lon, lat], so these names are swapped. The
-                        // GeoCoordinate below is built from the values in positions that match the
-                        // stored layout.
-                        double latOrigem = Location[0];
-                        double longOrigem = Location[1];
+                        double longOrigem = Location[0];
+                        double latOrigem = Location[1];
 
                         //Para cada ponto, faz um geoCalculo entre o Start e o ponto, essa distancia desta forma é apenas de linha reta
                         //não de vias  porém ordena-lo com esta premissa garante que os pontos fiquem mais próximos no processo de pesquisa
@@ -522,7 +519,7 @@ namespace LorriLin.Code
                             double lon = Lo[0];
                             double lat = Lo[1];
 
-                            GeoCoordinatePortable.GeoCoordinate Origem = new GeoCoordinatePortable.GeoCoordinate(longOrigem, latOrigem);
+                            GeoCoordinatePortable.GeoCoordinate Origem = new GeoCoordinatePortable.GeoCoordinate(latOrigem, longOrigem);
                             GeoCoordinatePortable.GeoCoordinate destino = new GeoCoordinatePortable.GeoCoordinate(lat, lon);
 
                             double distancia = Origem.GetDistanceTo(destino);
@@ -765,9 +762,9 @@ namespace LorriLin.Code
             // with five-decimal precision, matching Decode.
             foreach (PontoMapa ponto in Decode(rotaCoordinates.routes[0].geometry))
             {
-                string lop = "";
-                string lap = "";
-                string ttp = "";
+                string dados = "";
+                string imagem = "";
+                string titulo = "";
 
                 // A stop is matched by tolerance, not equality: 0.0002 degrees is about 22 m of
                 // latitude. If several stops fall in range, only the first stop's details are
@@ -775,16 +772,16 @@ namespace LorriLin.Code
                 List<PontoMapa> pontoCache = pontos.Where(pontoPesquisa => Math.Abs(pontoPesquisa.Latitude - ponto.Latitude) < 0.0002 && Math.Abs(pontoPesquisa.Longitude - ponto.Longitude) < 0.0002).ToList();
                 if (pontoCache.Count > 0)
                 {
-                    lop = pontoCache[0].Dados;
-                    lap = pontoCache[0].Imagem;
-                    ttp = pontoCache[0].Titulo;
+                    dados = pontoCache[0].Dados;
+                    imagem = pontoCache[0].Imagem;
+                    titulo = pontoCache[0].Titulo;
                     //verifica cache para evitar duplicidade de prints no mesmo ponto
-                    string CacheKey = "<" + lop + "|" + lap + "|" + ttp + ">";
+                    string CacheKey = "<" + dados + "|" + imagem + "|" + titulo + ">";
                     // Each stop's details are attached once, at the first nearby route point.
                     // Later nearby points get empty fields.
                     if (cachedePontos.Contains(CacheKey))
                     {
-                        lop = ""; lap = ""; ttp = "";
+                        dados = ""; imagem = ""; titulo = "";
                     }
                     else
                         cachedePontos += CacheKey;
@@ -793,11 +790,11 @@ namespace LorriLin.Code
                 pontosCaminhoExtraidos.Add(new PontoMapa()
                 {
                     Contador = 0,
-                    Dados = lop,
-                    Imagem = lap,
+                    Dados = dados,
+                    Imagem = imagem,
                     Latitude = ponto.Latitude,
                     Longitude = ponto.Longitude,
-                    Titulo = ttp,
+                    Titulo = titulo,
                     latitudeEndereco = ponto.latitudeEndereco,
                     longitudeEndereco = ponto.longitudeEndereco
                 });
@@ -808,13 +805,11 @@ namespace LorriLin.Code
             if (pontosCaminhoExtraidos.Count > 1)
             {
                 //pecorre todos segmentos
-                int numrotas = 0;
-                foreach (Segment segment in rotaCoordinates.routes[numrotas].segments)
+                foreach (Segment segment in rotaCoordinates.routes[0].segments)
                 {
                     // The returned distance is the sum of segment distances in km. It is only
                     // added when the decoded route has more than one point.
                     Distancia = Distancia + segment.distance;
-                    int indsteps = 0;
 
                     foreach (Step step in segment.steps)
                     {
@@ -859,9 +854,7 @@ namespace LorriLin.Code
                                 });
                             }
                         }
-                        indsteps++;
                     }
-                    numrotas++;
                 }
             }
 
