@@ -58,7 +58,7 @@ namespace LorriLin.Telas
         private async void btnApagar_Clicked(object sender, EventArgs e)
         {
             lblmensagem.Text = "";
-            Button btncmd = ((Button)sender);
+            Button btncmd = (Button)sender;
             // CommandParameter is the row's idencomenda.
             String idEncomenda = btncmd.CommandParameter.ToString();
             if (idEncomenda != null && idEncomenda != "")
@@ -81,7 +81,7 @@ namespace LorriLin.Telas
         private async void btnTrocarFoto_Clicked(object sender, EventArgs e)
         {
             lblmensagem.Text = "";
-            Button btncmd = ((Button)sender);
+            Button btncmd = (Button)sender;
             String idEncomenda = btncmd.CommandParameter.ToString();
             if (idEncomenda != null && idEncomenda != "")
             {
@@ -135,10 +135,10 @@ namespace LorriLin.Telas
                     });
                     // The upload runs off the UI thread, so its result reaches the screen only
                     // through retornoTransferencia and EmExecucao, which the 2 s poll reads.
-                    Task.Run(new Action(delegate
+                    Task.Run(() =>
                     {
                         ExecutarTransferencia();
-                    }));
+                    });
                 }
                 else
                 {

@@ -267,7 +267,7 @@ namespace LorriLin.Telas
                     if (cboGrauRelacionamento.SelectedItem != null)
                     {
                         dt.idGrauRelacionamento = ((TabelaGrauRelacionamentoDTO)cboGrauRelacionamento.SelectedItem).idGrauRelacionamento.ToString();
-                        GrauRelacionamento = ((TabelaGrauRelacionamentoDTO)cboGrauRelacionamento.SelectedItem).sdscGrauRelacionamento.ToString();
+                        GrauRelacionamento = ((TabelaGrauRelacionamentoDTO)cboGrauRelacionamento.SelectedItem).sdscGrauRelacionamento;
                     }
                     else
                     {

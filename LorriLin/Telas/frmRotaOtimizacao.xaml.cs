@@ -199,7 +199,7 @@ namespace LorriLin.Telas
 
                             foreach (DTO.ViewEnderecosMapaDTO item in enderMapas)
                             {
-                                apiMapa.AdicionaPonto(item.latitudeEndereco, item.longitudeEndereco.ToString(), (idOrdem + 1).ToString(), item.slogradouro + (item.scomplogradouro.Trim() != "" ? " C: " + item.scomplogradouro : ""), "p.png"); ;
+                                apiMapa.AdicionaPonto(item.latitudeEndereco, item.longitudeEndereco, (idOrdem + 1).ToString(), item.slogradouro + (item.scomplogradouro.Trim() != "" ? " C: " + item.scomplogradouro : ""), "p.png");
                                 idOrdem = idOrdem + 1;
                             }
 

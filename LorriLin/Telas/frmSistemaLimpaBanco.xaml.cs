@@ -14,7 +14,7 @@ namespace LorriLin.Telas
         {
             InitializeComponent();
 
-            this.BtnLimpar.Clicked += new EventHandler(this.BtnLimpar_Click);
+            this.BtnLimpar.Clicked += this.BtnLimpar_Click;
         }
 
 

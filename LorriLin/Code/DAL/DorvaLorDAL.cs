@@ -226,7 +226,7 @@ namespace LorriLin.Code.DAL
 
                 request.Method = Method.POST;
                 request.RequestFormat = DataFormat.Json;
-                request.AddJsonBody((Object)body);
+                request.AddJsonBody(body);
 
                 IRestResponse response = client.Execute(request);
                 if (new[] { HttpStatusCode.Accepted, HttpStatusCode.Created, HttpStatusCode.OK, HttpStatusCode.PartialContent }.Contains(response.StatusCode)
@@ -350,7 +350,7 @@ namespace LorriLin.Code.DAL
                     {
                         DateTime vAgoraServidorCorreto = UltimaDataServidor.AddSeconds(vTempofrompego.TotalSeconds);
                         TimeSpan Duracao = vAgoraServidorCorreto.Subtract(vAgora);
-                        Retorno_API_data_Ret = vAgoraServidorCorreto.ToString("yyyyMMddHHmmss") + "|" + vAgoraServidorCorreto.ToString("yyyyMMdd") + "|" + vAgoraServidorCorreto.ToString("dd/MM/yyyy") + "|" + (Math.Round(Math.Abs((double)Duracao.TotalHours), 0).ToString());
+                        Retorno_API_data_Ret = vAgoraServidorCorreto.ToString("yyyyMMddHHmmss") + "|" + vAgoraServidorCorreto.ToString("yyyyMMdd") + "|" + vAgoraServidorCorreto.ToString("dd/MM/yyyy") + "|" + (Math.Round(Math.Abs(Duracao.TotalHours), 0).ToString());
                     }
 
 

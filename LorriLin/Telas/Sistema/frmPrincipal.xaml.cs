@@ -12,7 +12,7 @@ namespace LorriLin.Telas.Sistema
         {
             InitializeComponent();
             MasterPage.ListView.ItemSelected += ListView_ItemSelected;
-            if ((Code.Acesso.TrocarSenha == "S"))
+            if (Code.Acesso.TrocarSenha == "S")
             {
                 // Pushed on the Detail's navigation, since this page is in no NavigationPage. Not
                 // awaited, so the constructor goes on and refreshes notifications before the push
