@@ -42,8 +42,8 @@ namespace LorriLin.Telas
             {
                 // The id is padded to 12 digits, e.g. "345" gives "000000000345.jpg".
                 string Arquivo = clsVG.id.Trim().PadLeft(12, '0') + ".jpg";
-                ICaminho library = DependencyService.Get<ICaminho>();
-                string ArquivoAssinatura = library.ObterCaminhoAssinatura(Arquivo);
+                ICaminho caminho = DependencyService.Get<ICaminho>();
+                string ArquivoAssinatura = caminho.ObterCaminhoAssinatura(Arquivo);
 
                 // The folder is the full path with the file name removed; it is created if absent.
                 string Pasta = ArquivoAssinatura.Replace(Arquivo, "");

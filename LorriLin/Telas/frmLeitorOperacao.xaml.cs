@@ -46,12 +46,12 @@ namespace LorriLin.Telas
             try
             {
                 lblMensagem.Text = "Chamando o leitor";
-                var scanPage = await DependencyService.Get<IQrCodeScanningService>().ScanAsync();
+                var resultado = await DependencyService.Get<IQrCodeScanningService>().ScanAsync();
 
                 // Null or empty means nothing was read, and the previous code stays stored.
-                if (!string.IsNullOrEmpty(scanPage))
+                if (!string.IsNullOrEmpty(resultado))
                 {
-                    clsVG.CodigoBarras = scanPage;
+                    clsVG.CodigoBarras = resultado;
                     lblMensagem.Text = "Código de barras lido:" + clsVG.CodigoBarras;
                 }
                 else

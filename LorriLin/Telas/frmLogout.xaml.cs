@@ -31,19 +31,19 @@ namespace LorriLin.Telas
                 {
                     retornoTransferencia = "";
 
-                    // Unwrap makes t2 finish only when the awaited transfer finishes; without it,
+                    // Unwrap makes the transfer task finish only when the awaited transfer finishes; without it,
                     // the await would end once the async lambda reached its first await. The
                     // server calls run off the UI thread, which stays free while they last.
-                    var t2 = Task.Factory.StartNew(async () =>
+                    var transferencia = Task.Factory.StartNew(async () =>
                     {
                         suporte.Respostas_Nao_Lidas_Consulta_Servidor_e_Envia_Leitura("");
                         retornoTransferencia = await suporte.Transferencia_Executa("", true);
                     }).Unwrap();
-                    await t2;
+                    await transferencia;
 
-                    Autenticacao n = new Autenticacao();
+                    Autenticacao autenticacao = new Autenticacao();
                     suporte.Usuario_Grava(Acesso.Usuario, Acesso.Senha, "N", "", "", "");
-                    n.Logout();
+                    autenticacao.Logout();
                     Application.Current.MainPage = new frmLogin();
                 }
                 catch (Exception err)

@@ -165,8 +165,8 @@ namespace LorriLin.Telas
                             // The total counts every parcel in the group, because an empty second
                             // argument is passed instead of idEncomenda. For example, 7 parcels
                             // gives "007", since PadLeft pads to three digits.
-                            List<TabelaEncomendaDTO> list1 = suporte.Agrupamento_Consulta_Encomendas_View(idAgrupamento, "");
-                            txtTotalVolumes.Text = "Total de volumes que serão baixados: " + list1.Count.ToString().PadLeft(3, '0');
+                            List<TabelaEncomendaDTO> encomendasdoGrupo = suporte.Agrupamento_Consulta_Encomendas_View(idAgrupamento, "");
+                            txtTotalVolumes.Text = "Total de volumes que serão baixados: " + encomendasdoGrupo.Count.ToString().PadLeft(3, '0');
 
                             txtAvisoVolumes2.IsVisible = true;
                             txtTotalVolumes.IsVisible = true;
@@ -247,7 +247,6 @@ namespace LorriLin.Telas
         {
             if (encomendasatribuida != null)
             {
-                string nome = txtConsumidor.Text;
                 // The street and number are joined and trimmed first, then the complement is added
                 // and the whole string trimmed again. This avoids stray spaces when any part is
                 // empty, e.g. "Rua A" + "" + "Casa" gives "Rua A Casa".
@@ -255,7 +254,7 @@ namespace LorriLin.Telas
                 logr = logr.Trim();
                 string cep = txtCep.Text.Trim();
 
-                Plugin.ExternalMaps.CrossExternalMaps.Current.NavigateTo((txtConsumidor.Text), logr, (txtcidade.Text), (txtestado.Text), (cep), "Brasil", "BR", Plugin.ExternalMaps.Abstractions.NavigationType.Driving);
+                Plugin.ExternalMaps.CrossExternalMaps.Current.NavigateTo(txtConsumidor.Text, logr, txtcidade.Text, txtestado.Text, cep, "Brasil", "BR", Plugin.ExternalMaps.Abstractions.NavigationType.Driving);
             }
             else
             {

@@ -32,7 +32,6 @@ namespace LorriLin.Telas
 
         private void BtnConsultarExtrato_Click(object sender, EventArgs e)
         {
-            var DataPagamento = dtPagamento.Date;
             // The service takes the date as a "dd/MM/yyyy" string, so 5 March 2024 is sent as
             // "05/03/2024".
             this.ChamaExtratoPagamento(dtPagamento.Date.ToString("dd/MM/yyyy"));

@@ -237,26 +237,26 @@ namespace LorriLin.Telas
             string Recebedor_Nome = "";
             string Recebedor_Doc = "";
             string idAgrupamento = "";
-            string usuario = clsVG.id;
+            string idEncomenda = clsVG.id;
 
 
             BtnSalvar.Text = "Salvando ...";
 
             try
             {
-                TabelaEncomendaDTO dt = new TabelaEncomendaDTO();
+                TabelaEncomendaDTO encomenda = new TabelaEncomendaDTO();
 
-                dt = suporte.Encomenda_Consulta(clsVG.id);
+                encomenda = suporte.Encomenda_Consulta(clsVG.id);
 
-                if (dt != null)
+                if (encomenda != null)
                 {
-                    idAgrupamento = dt.idAgrupamento.ToString();
+                    idAgrupamento = encomenda.idAgrupamento.ToString();
 
                     BtnSalvar.Text = "Salvando (1 de 3)...";
 
                     // The photo requirement checks clsVG.Arquivo, which holds the signature or
                     // photo file shown on this page.
-                    if (dt.sexigefotobaixaentrega == "S" && clsVG.Arquivo.Trim() == "")
+                    if (encomenda.sexigefotobaixaentrega == "S" && clsVG.Arquivo.Trim() == "")
                     {
                         Erro = "A configuração para essa entrega exige que exista uma imagem para efetuar a baixa como entregue";
                     }
@@ -266,12 +266,12 @@ namespace LorriLin.Telas
 
                     if (cboGrauRelacionamento.SelectedItem != null)
                     {
-                        dt.idGrauRelacionamento = ((TabelaGrauRelacionamentoDTO)cboGrauRelacionamento.SelectedItem).idGrauRelacionamento.ToString();
+                        encomenda.idGrauRelacionamento = ((TabelaGrauRelacionamentoDTO)cboGrauRelacionamento.SelectedItem).idGrauRelacionamento.ToString();
                         GrauRelacionamento = ((TabelaGrauRelacionamentoDTO)cboGrauRelacionamento.SelectedItem).sdscGrauRelacionamento;
                     }
                     else
                     {
-                        dt.idGrauRelacionamento = "0";
+                        encomenda.idGrauRelacionamento = "0";
                     }
 
                     // This only runs if no error was found before it, so the first error found is
@@ -279,7 +279,7 @@ namespace LorriLin.Telas
                     // path needs name, document and relationship.
                     if (Erro == "" && Acao == "ASSINAR")
                     {
-                        if (dt.idGrauRelacionamento == "0" || Recebedor_Nome == "" || Recebedor_Doc == "")
+                        if (encomenda.idGrauRelacionamento == "0" || Recebedor_Nome == "" || Recebedor_Doc == "")
                         {
                             Erro = "Para o recurso de assinatura é necessário informar quem recebeu, documento e grau de relacionamento";
                         }
@@ -302,48 +302,48 @@ namespace LorriLin.Telas
                         // the delivery.
                         if (clsVG.ErroGPS == false)
                         {
-                            dt.latitude = clsVG.LatitudeAtual;
-                            dt.longitude = clsVG.LongitudeAtual;
+                            encomenda.latitude = clsVG.LatitudeAtual;
+                            encomenda.longitude = clsVG.LongitudeAtual;
                         }
                         else
                         {
-                            dt.latitude = "0";
-                            dt.longitude = "0";
+                            encomenda.latitude = "0";
+                            encomenda.longitude = "0";
                         }
 
-                        dt.idocorrenciacodigo = clsVG.Ocorrencia_Entrega_Realizada;
-                        dt.dtocorrencia = clsFuncoes.Agora();
+                        encomenda.idocorrenciacodigo = clsVG.Ocorrencia_Entrega_Realizada;
+                        encomenda.dtocorrencia = clsFuncoes.Agora();
 
-                        dt.imagemAtribuida = clsVG.Arquivo;
+                        encomenda.imagemAtribuida = clsVG.Arquivo;
                         // The upload errors, upload dates and new-photo flag are emptied so the
                         // record counts as not yet sent. It is then picked up again with the new
                         // occurrence and image.
-                        dt.errouploadimagem = "";
-                        dt.errouploadocorrencia = "";
-                        dt.dtuploadocorrencia = "";
-                        dt.dtuploadimagem = "";
-                        dt.novafoto = "";
+                        encomenda.errouploadimagem = "";
+                        encomenda.errouploadocorrencia = "";
+                        encomenda.dtuploadocorrencia = "";
+                        encomenda.dtuploadimagem = "";
+                        encomenda.novafoto = "";
 
-                        dt.observacaoocorrencia = clsFuncoes.Formata_Texto((txtObservacao.Text ?? "").Trim());
+                        encomenda.observacaoocorrencia = clsFuncoes.Formata_Texto((txtObservacao.Text ?? "").Trim());
 
                         // The receiver details go at the front of the observation only when a
                         // relationship is chosen. For example, relationship "Mãe", name "ANA",
                         // document "123" and note "portão" give "[ Mãe | ANA | 123 ] portão". With
                         // no name, Observacao stays empty and the typed note is kept as it is.
-                        if (dt.idGrauRelacionamento != "0")
+                        if (encomenda.idGrauRelacionamento != "0")
                         {
                             if (Recebedor_Nome != "" && Recebedor_Doc != "")
                             {
-                                Observacao = ("[ " + GrauRelacionamento + " | " + Recebedor_Nome + " | " + Recebedor_Doc + " ] " + dt.observacaoocorrencia).Trim();
+                                Observacao = ("[ " + GrauRelacionamento + " | " + Recebedor_Nome + " | " + Recebedor_Doc + " ] " + encomenda.observacaoocorrencia).Trim();
                             }
                             else if (Recebedor_Nome != "" && Recebedor_Doc == "")
                             {
-                                Observacao = ("[ " + GrauRelacionamento + " | " + Recebedor_Nome + " ] " + dt.observacaoocorrencia).Trim();
+                                Observacao = ("[ " + GrauRelacionamento + " | " + Recebedor_Nome + " ] " + encomenda.observacaoocorrencia).Trim();
                             }
 
                             if (Observacao != "")
                             {
-                                dt.observacaoocorrencia = Observacao;
+                                encomenda.observacaoocorrencia = Observacao;
                             }
                         }
 
@@ -351,36 +351,36 @@ namespace LorriLin.Telas
 
                         // The parcel's own row is updated before the group copy. If a later update
                         // throws, this one is already saved.
-                        banco.Executa.Update(dt);
+                        banco.Executa.Update(encomenda);
 
                         // A group id of zero or less means the parcel is not grouped, so only its
                         // own row is updated.
                         if (clsFuncoes.Val(idAgrupamento) > 0)
                         {
                             //Existem encomendas, envia para todas as demais
-                            var ListaRem = suporte.Agrupamento_Consulta_Encomendas_View(idAgrupamento, usuario);
+                            var ListaRem = suporte.Agrupamento_Consulta_Encomendas_View(idAgrupamento, idEncomenda);
                             if (ListaRem != null)
                             {
                                 if (ListaRem.Count > 0)
                                 {
                                     foreach (TabelaEncomendaDTO itemRem in ListaRem)
                                     {
-                                        // Every field the delivery set on dt is copied here,
+                                        // Every field the delivery set on encomenda is copied here,
                                         // including the edited observation and the coordinates. A
                                         // new field added to the save above also has to be added
                                         // here, or grouped parcels will differ.
-                                        itemRem.idGrauRelacionamento = dt.idGrauRelacionamento;
-                                        itemRem.idocorrenciacodigo = dt.idocorrenciacodigo;
-                                        itemRem.dtocorrencia = dt.dtocorrencia;
-                                        itemRem.imagemAtribuida = dt.imagemAtribuida;
-                                        itemRem.errouploadimagem = dt.errouploadimagem;
-                                        itemRem.errouploadocorrencia = dt.errouploadocorrencia;
-                                        itemRem.dtuploadocorrencia = dt.dtuploadocorrencia;
-                                        itemRem.dtuploadimagem = dt.dtuploadimagem;
-                                        itemRem.novafoto = dt.novafoto;
-                                        itemRem.observacaoocorrencia = dt.observacaoocorrencia;
-                                        itemRem.latitude = dt.latitude;
-                                        itemRem.longitude = dt.longitude;
+                                        itemRem.idGrauRelacionamento = encomenda.idGrauRelacionamento;
+                                        itemRem.idocorrenciacodigo = encomenda.idocorrenciacodigo;
+                                        itemRem.dtocorrencia = encomenda.dtocorrencia;
+                                        itemRem.imagemAtribuida = encomenda.imagemAtribuida;
+                                        itemRem.errouploadimagem = encomenda.errouploadimagem;
+                                        itemRem.errouploadocorrencia = encomenda.errouploadocorrencia;
+                                        itemRem.dtuploadocorrencia = encomenda.dtuploadocorrencia;
+                                        itemRem.dtuploadimagem = encomenda.dtuploadimagem;
+                                        itemRem.novafoto = encomenda.novafoto;
+                                        itemRem.observacaoocorrencia = encomenda.observacaoocorrencia;
+                                        itemRem.latitude = encomenda.latitude;
+                                        itemRem.longitude = encomenda.longitude;
 
                                         banco.Executa.Update(itemRem);
                                     }
