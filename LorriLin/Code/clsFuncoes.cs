@@ -331,7 +331,6 @@ namespace LorriLin.Code
                 // Null is handled as empty input, so the result is "" and never null.
                 texto = "";
             }
-            int e = 0;
             texto = texto.Replace("\"", "");
             // Each character in this string is replaced by the character at the same index in the
             // replacement string below, so both strings must stay in the same order and have the
@@ -342,21 +341,18 @@ namespace LorriLin.Code
                 char c = s[x];
                 // The replacement is trimmed, so an entry that maps to a space removes the
                 // character instead of replacing it with a space.
-                texto = texto.Replace(c.ToString().Trim(), "AAAAAAaaaaaEEEEeeeeeIIIIiiiiOOOOOoooooUUUuuuuCc --,"[e].ToString().Trim());
-                e += 1;
+                texto = texto.Replace(c.ToString().Trim(), "AAAAAAaaaaaEEEEeeeeeIIIIiiiiOOOOOoooooUUUuuuuCc --,"[x].ToString().Trim());
             }
             // Only one pass is made, so a run of three or more spaces is only shortened and not
             // reduced to one space.
             texto = texto.Replace("  ", " ");
             // Replace all special characters
-            string input = texto;
             // Keeps only digits, ASCII letters of either case, whitespace and punctuation; any
             // other symbol left after the mapping above is removed.
             string regex = @"(?i)[^0-9a-z\s\p{P}]";
-            string REGEX_REPLACE = "";
-            Regex rgx = new Regex(@regex);
+            Regex rgx = new Regex(regex);
             // The result is trimmed and upper-cased, so callers always get capital letters.
-            return rgx.Replace(input, REGEX_REPLACE).Trim().ToUpper();
+            return rgx.Replace(texto, "").Trim().ToUpper();
         }
         /// <summary>
         /// Val
