@@ -752,9 +752,9 @@ namespace LorriLin.Code
             pontosParaCaminho.units = "km";
             pontosParaCaminho.geometry = "true";
 
-            String JsonRetornoOtmizado = JsonConvert.SerializeObject(pontosParaCaminho, Formatting.Indented, op);
+            String JsonRequisicao = JsonConvert.SerializeObject(pontosParaCaminho, Formatting.Indented, op);
 
-            var rotaCoordinates = requisicaoRest.post<RetornoCaminho>(string.Empty, DataFormat.Json, JsonRetornoOtmizado);
+            var rotaCoordinates = requisicaoRest.post<RetornoCaminho>(string.Empty, DataFormat.Json, JsonRequisicao);
 
             double Distancia = 0;
 
@@ -911,9 +911,9 @@ namespace LorriLin.Code
 
             requisicaoRest.addHeader(Headers);
 
-            String JsonRetornoOtmizado = JsonConvert.SerializeObject(pontos, Formatting.Indented, op);
+            String JsonRequisicao = JsonConvert.SerializeObject(pontos, Formatting.Indented, op);
 
-            var rotaCoordinates = requisicaoRest.post<RetornoMatrix>(string.Empty, DataFormat.Json, JsonRetornoOtmizado);
+            var rotaCoordinates = requisicaoRest.post<RetornoMatrix>(string.Empty, DataFormat.Json, JsonRequisicao);
 
 
             // A greedy nearest-neighbour walk over the matrix. Each pass starts from the last

@@ -93,8 +93,9 @@ namespace LorriLin.Code
         public static int API_Erro_Execucao_Sincronismo { get; set; }
         public static bool API_Transferencia_Execucao { get; set; }
         /// <summary>
-        /// Screen identifiers are matched as exact strings. The values at 75 and 97 differ only by
-        /// a trailing word, so a prefix match would confuse them.
+        /// Screen identifiers are matched as exact strings. Tela_Motorista_Leitor_Codigo_Barras and
+        /// Tela_Operacao_Leitor_Codigo_Barras differ only by a trailing word, so a prefix match
+        /// would confuse them.
         /// </summary>
         public static string Tela_Sistema_Inicio { get { return "Inicio"; } }
         public static string Tela_Sistema_Principal { get { return "Principal"; } }

@@ -81,20 +81,20 @@ namespace LorriLin.Telas
                 }
 
                 string Caminho= file.Path;
-                var FileInfo = new System.IO.FileInfo(Caminho);
+                var info = new System.IO.FileInfo(Caminho);
                 // Compression is skipped when the configured quality is 100 or the file is empty;
                 // otherwise the path switches to the compressed file, so the size check that
                 // follows applies to what will actually be stored.
-                if (clsVG.API_Qualidade_Imagem != 100 && FileInfo.Length > 0)
+                if (clsVG.API_Qualidade_Imagem != 100 && info.Length > 0)
                 {
                     Caminho = clsFuncoes.Image_Compact(file.Path, true);
                 }
                 
-                FileInfo = new System.IO.FileInfo(Caminho);
+                info = new System.IO.FileInfo(Caminho);
                 // Files over the upload limit are rejected before clsVG.Arquivo is set, so an
                 // oversized photo is never attached; any photo taken earlier was already cleared
                 // from the preview but is kept in clsVG.Arquivo.
-                if (FileInfo.Length > clsVG.TamanhoMaximoArquivoUpLoad)
+                if (info.Length > clsVG.TamanhoMaximoArquivoUpLoad)
                 {
                     await DisplayAlert("Ops", "O tamanho da imagem está maior que o suportado, reduza a qualidade da imagem na câmera!", "OK");
                     return;

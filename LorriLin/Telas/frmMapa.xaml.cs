@@ -41,9 +41,9 @@ namespace LorriLin.Telas
             {
                 Mapa.Pins.Clear();
                 var sErro = "";
-                var lCoordenadasJaValidadas = false;
+                var rotaOtimizada = false;
 
-                List<ViewEnderecosMapaDTO> listaEnderecos = suporte.Mapa_Retorna_Enderecos(out sErro, out lCoordenadasJaValidadas);
+                List<ViewEnderecosMapaDTO> listaEnderecos = suporte.Mapa_Retorna_Enderecos(out sErro, out rotaOtimizada);
 
                 //Se tiver erro, coloca sua localização como centro do mapa
                 if (sErro != "")

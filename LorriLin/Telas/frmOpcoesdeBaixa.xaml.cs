@@ -15,7 +15,7 @@ namespace LorriLin.Telas
         private SuporteBLL suporte = new SuporteBLL();
 
         private TabelaEncomendaDTO encomendasatribuida;
-        private List<ViewAgrupamentoConsumidor> agrumpamentoConsumidores;
+        private List<ViewAgrupamentoConsumidor> agrupamentoConsumidores;
 
         private string idAgrupamento = "";
         private string idEncomenda = "";
@@ -152,12 +152,12 @@ namespace LorriLin.Telas
                 {
                     idAgrupamento = clsVG.id2;
 
-                    agrumpamentoConsumidores = suporte.Agrupamento_Consulta_Consumidor_View(idAgrupamento, idEncomenda);
-                    if (agrumpamentoConsumidores != null)
+                    agrupamentoConsumidores = suporte.Agrupamento_Consulta_Consumidor_View(idAgrupamento, idEncomenda);
+                    if (agrupamentoConsumidores != null)
                     {
-                        if (agrumpamentoConsumidores.Count > 0)
+                        if (agrupamentoConsumidores.Count > 0)
                         {
-                            lstViewAgrupamento.ItemsSource = agrumpamentoConsumidores;
+                            lstViewAgrupamento.ItemsSource = agrupamentoConsumidores;
 
                             lstViewAgrupamento.IsVisible = true;
                             txtAvisoVolumes1.IsVisible = true;

@@ -169,8 +169,8 @@ namespace LorriLin.Telas
 
                 if (Latitude != 0 && Longitude != 0)
                 {
-                    bool Continua = false;
-                    List<DTO.ViewEnderecosMapaDTO> enderMapas = suporte.Mapa_Retorna_Enderecos(out mensOtmiza, out Continua);
+                    bool rotaOtimizada = false;
+                    List<DTO.ViewEnderecosMapaDTO> enderMapas = suporte.Mapa_Retorna_Enderecos(out mensOtmiza, out rotaOtimizada);
 
                     if (mensOtmiza == "")
                     {

@@ -1053,7 +1053,7 @@ namespace LorriLin.Code.BLL
         /// Moves one consumer's pending parcels out of a group. With more than one volume, they go
         /// to a new group. With one volume, they go back to group 0, with no group.
         /// </summary>
-        public String Agrupamento_Remove_Consumidor(String sdscconsumidor, int qtdQtdVolumes, String idAgrupamento)
+        public String Agrupamento_Remove_Consumidor(String sdscconsumidor, int qtdVolumes, String idAgrupamento)
         {
             String Retorno = "";
             try
@@ -1067,7 +1067,7 @@ namespace LorriLin.Code.BLL
                 ListaEncomendas = banco.Executa.Query<TabelaEncomendaDTO>(SQLSelect, idAgrupamento, idAgrupamento, sdscconsumidor);
                 if (ListaEncomendas != null)
                 {
-                    if (qtdQtdVolumes > 1)
+                    if (qtdVolumes > 1)
                     {
                         // The new id is the current number of group rows plus one. With groups 1
                         // to 3 and the S.GRP row, the count is 4, so the new id is 5.
@@ -1077,7 +1077,7 @@ namespace LorriLin.Code.BLL
                             ChaveAgrupamento = "CONSUMIDOR DESTACADO GRUPO " + idAgrupamento,
                             IdAgrupamento = novoIdAgrupamento,
                             DescricaoAgrupamento = "GRP " + novoIdAgrupamento.ToString().PadLeft(3, '0'),
-                            QtdVolumes = qtdQtdVolumes
+                            QtdVolumes = qtdVolumes
                         };
                         banco.Executa.Insert(novoAgrupamento);
                     }

@@ -280,11 +280,11 @@ namespace LorriLin.Code.DAL
             try
             {
                 DateTime vAgora = DateTime.Now;
-                TimeSpan vTempofrompego = vAgora.Subtract(UltimaConsultaDataServidor);
+                TimeSpan vTempoDecorrido = vAgora.Subtract(UltimaConsultaDataServidor);
 
                 // On first use UltimaConsultaDataServidor is DateTime.MinValue, so the elapsed
                 // time is huge and the empty cache forces a query anyway.
-                if ((Retorno_API_data_Ret == "") || (vTempofrompego.TotalSeconds >= clsVG.API_Tempo_Sincronismo_Em_Segundos))
+                if ((Retorno_API_data_Ret == "") || (vTempoDecorrido.TotalSeconds >= clsVG.API_Tempo_Sincronismo_Em_Segundos))
                 {
                     string vRetorno_Request_Call = DorvaLorDAL.Request_Call("data", new
                     {
@@ -348,7 +348,7 @@ namespace LorriLin.Code.DAL
                     // 10:01:30.
                     if (Retorno_API_data_Ret != "")
                     {
-                        DateTime vAgoraServidorCorreto = UltimaDataServidor.AddSeconds(vTempofrompego.TotalSeconds);
+                        DateTime vAgoraServidorCorreto = UltimaDataServidor.AddSeconds(vTempoDecorrido.TotalSeconds);
                         TimeSpan Duracao = vAgoraServidorCorreto.Subtract(vAgora);
                         Retorno_API_data_Ret = vAgoraServidorCorreto.ToString("yyyyMMddHHmmss") + "|" + vAgoraServidorCorreto.ToString("yyyyMMdd") + "|" + vAgoraServidorCorreto.ToString("dd/MM/yyyy") + "|" + (Math.Round(Math.Abs(Duracao.TotalHours), 0).ToString());
                     }
