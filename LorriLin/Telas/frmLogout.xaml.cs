@@ -31,7 +31,7 @@ namespace LorriLin.Telas
                 {
                     retornoTransferencia = "";
 
-                    // Unwrap makes the transfer task finish only when the awaited transfer finishes; without it,
+                    // Unwrap makes transferencia finish only when the awaited transfer finishes; without it,
                     // the await would end once the async lambda reached its first await. The
                     // server calls run off the UI thread, which stays free while they last.
                     var transferencia = Task.Factory.StartNew(async () =>
